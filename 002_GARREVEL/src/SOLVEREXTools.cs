@@ -15,4 +15,17 @@ namespace GARREVEL
 
 namespace GARREVEL.Serialise
 {
+    // The JSON (de)serialisation of the SOLVEREX wire format: property names as written in the classes.
+    public static class SOLVEREXJson
+    {
+        public static string Write(object value)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(value);
+        }
+
+        public static T Read<T>(string json)
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
+        }
+    }
 }
