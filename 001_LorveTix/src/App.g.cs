@@ -9,43 +9,7 @@ namespace LorveTix {
     /// <summary>
     /// App
     /// </summary>
-    public class App : System.Windows.Application {
-        
-        private bool _contentLoaded;
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            
-            #line 1 "..\..\App.xaml"
-            this.StartupUri = new System.Uri("MainWindow.xaml", System.UriKind.Relative);
-            
-            #line default
-            #line hidden
-            System.Uri resourceLocater = new System.Uri("/SOLVEREX Panel;component/app.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\App.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        /// <summary>
-        /// Application Entry Point.
-        /// </summary>
-        [System.STAThreadAttribute()]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public static void Main() {
-            App app = new App();
-            app.InitializeComponent();
-            app.Run();
-        }
+    public partial class App : System.Windows.Application {
     }
     public static class AppController
     {
@@ -199,61 +163,10 @@ namespace LorveTix.Views {
     /// <summary>
     /// add_app_user
     /// </summary>
-    public class add_app_user : LorveTix.AppClasses.OPage, System.Windows.Markup.IComponentConnector {
+    public partial class add_app_user : LorveTix.AppClasses.OPage, System.Windows.Markup.IComponentConnector {
         
         private view_app_users parent;
         private System.ComponentModel.BackgroundWorker main_worker;
-        #line hidden
-        
-        #line 39 "..\..\..\..\Views\add_app_user.xaml"
-        internal System.Windows.Controls.TextBox tbx_first_name;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 42 "..\..\..\..\Views\add_app_user.xaml"
-        internal System.Windows.Controls.TextBox tbx_surname;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 45 "..\..\..\..\Views\add_app_user.xaml"
-        internal System.Windows.Controls.TextBox tbx_mobile;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 48 "..\..\..\..\Views\add_app_user.xaml"
-        internal System.Windows.Controls.TextBox tbx_email;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 51 "..\..\..\..\Views\add_app_user.xaml"
-        internal System.Windows.Controls.Button btn_cancel;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 54 "..\..\..\..\Views\add_app_user.xaml"
-        internal System.Windows.Controls.Button btn_save;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 57 "..\..\..\..\Views\add_app_user.xaml"
-        internal System.Windows.Controls.Button btn_save_new;
-        
-        #line default
-        #line hidden
-        
-        private bool _contentLoaded;
         
         /// <summary>
         /// add_app_user
@@ -402,80 +315,6 @@ namespace LorveTix.Views {
             save_new = true;
             SaveUser();
         }
-
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/SOLVEREX Panel;component/views/add_app_user.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\..\Views\add_app_user.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.tbx_first_name = ((System.Windows.Controls.TextBox)(target));
-            return;
-            case 2:
-            this.tbx_surname = ((System.Windows.Controls.TextBox)(target));
-            return;
-            case 3:
-            this.tbx_mobile = ((System.Windows.Controls.TextBox)(target));
-            return;
-            case 4:
-            this.tbx_email = ((System.Windows.Controls.TextBox)(target));
-            return;
-            case 5:
-            this.btn_cancel = ((System.Windows.Controls.Button)(target));
-            
-            #line 51 "..\..\..\..\Views\add_app_user.xaml"
-            this.btn_cancel.Click += new System.Windows.RoutedEventHandler(this.btn_cancel_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 6:
-            this.btn_save = ((System.Windows.Controls.Button)(target));
-            
-            #line 54 "..\..\..\..\Views\add_app_user.xaml"
-            this.btn_save.Click += new System.Windows.RoutedEventHandler(this.btn_save_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 7:
-            this.btn_save_new = ((System.Windows.Controls.Button)(target));
-            
-            #line 57 "..\..\..\..\Views\add_app_user.xaml"
-            this.btn_save_new.Click += new System.Windows.RoutedEventHandler(this.btn_save_new_Click);
-            
-            #line default
-            #line hidden
-            return;
-            }
-            this._contentLoaded = true;
-        }
     }
 }
 
@@ -485,7 +324,7 @@ namespace LorveTix {
     /// <summary>
     /// MainWindow
     /// </summary>
-    public class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
         
         public System.Collections.ObjectModel.ObservableCollection<MainWindow.menu_item> menu;
         private System.ComponentModel.BackgroundWorker download_worker;
@@ -493,91 +332,6 @@ namespace LorveTix {
         public MainWindow.menu_item debug_menu;
         public MainWindow.menu_item upgrade_menu;
 
-        #line 63 "..\..\MainWindow.xaml"
-        internal System.Windows.Controls.ListView lv_menu;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 82 "..\..\MainWindow.xaml"
-        internal System.Windows.Controls.Frame main_frame;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 99 "..\..\MainWindow.xaml"
-        internal System.Windows.Controls.Label lbl_app_title;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 141 "..\..\MainWindow.xaml"
-        internal LorveTix.Components.DialogOverlay main_overlay;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 142 "..\..\MainWindow.xaml"
-        internal LorveTix.Components.DialogOverlay main_browser_overlay;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 143 "..\..\MainWindow.xaml"
-        internal LorveTix.Components.message_overlay main_message_overlay;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 144 "..\..\MainWindow.xaml"
-        internal LorveTix.Components.question_overlay main_question_overlay;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 145 "..\..\MainWindow.xaml"
-        internal LorveTix.Components.LoadingOverlay main_loading_overlay;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 146 "..\..\MainWindow.xaml"
-        internal LorveTix.Components.ProgressOverlay main_progress_overlay;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 149 "..\..\MainWindow.xaml"
-        internal System.Windows.Controls.Border bdr_update;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 158 "..\..\MainWindow.xaml"
-        internal System.Windows.Controls.Button btn_later;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 160 "..\..\MainWindow.xaml"
-        internal System.Windows.Controls.Button btn_update;
-        
-        #line default
-        #line hidden
-        
-        private bool _contentLoaded;
-        
         /// <summary>
         /// MainWindow
         /// </summary>
@@ -850,140 +604,6 @@ namespace LorveTix {
                     this.PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propName));
             }
 
-        }
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/SOLVEREX Panel;component/mainwindow.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\MainWindow.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            
-            #line 6 "..\..\MainWindow.xaml"
-            ((LorveTix.MainWindow)(target)).Loaded += new System.Windows.RoutedEventHandler(this.Window_Loaded);
-            
-            #line default
-            #line hidden
-            
-            #line 9 "..\..\MainWindow.xaml"
-            ((LorveTix.MainWindow)(target)).Closing += new System.ComponentModel.CancelEventHandler(this.Window_Closing);
-            
-            #line default
-            #line hidden
-            return;
-            case 2:
-            this.lv_menu = ((System.Windows.Controls.ListView)(target));
-            
-            #line 65 "..\..\MainWindow.xaml"
-            this.lv_menu.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.lv_menu_SelectionChanged);
-            
-            #line default
-            #line hidden
-            return;
-            case 3:
-            this.main_frame = ((System.Windows.Controls.Frame)(target));
-            return;
-            case 4:
-            this.lbl_app_title = ((System.Windows.Controls.Label)(target));
-            return;
-            case 5:
-            
-            #line 111 "..\..\MainWindow.xaml"
-            ((System.Windows.Controls.Border)(target)).MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.Border_MouseDown);
-            
-            #line default
-            #line hidden
-            return;
-            case 6:
-            
-            #line 120 "..\..\MainWindow.xaml"
-            ((System.Windows.Controls.Border)(target)).MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.Image_MouseDown_2);
-            
-            #line default
-            #line hidden
-            return;
-            case 7:
-            
-            #line 128 "..\..\MainWindow.xaml"
-            ((System.Windows.Controls.Border)(target)).MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.Image_MouseDown_1);
-            
-            #line default
-            #line hidden
-            return;
-            case 8:
-            
-            #line 133 "..\..\MainWindow.xaml"
-            ((System.Windows.Controls.Border)(target)).MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.Image_MouseDown);
-            
-            #line default
-            #line hidden
-            return;
-            case 9:
-            this.main_overlay = ((LorveTix.Components.DialogOverlay)(target));
-            return;
-            case 10:
-            this.main_browser_overlay = ((LorveTix.Components.DialogOverlay)(target));
-            return;
-            case 11:
-            this.main_message_overlay = ((LorveTix.Components.message_overlay)(target));
-            return;
-            case 12:
-            this.main_question_overlay = ((LorveTix.Components.question_overlay)(target));
-            return;
-            case 13:
-            this.main_loading_overlay = ((LorveTix.Components.LoadingOverlay)(target));
-            return;
-            case 14:
-            this.main_progress_overlay = ((LorveTix.Components.ProgressOverlay)(target));
-            return;
-            case 15:
-            this.bdr_update = ((System.Windows.Controls.Border)(target));
-            return;
-            case 16:
-            this.btn_later = ((System.Windows.Controls.Button)(target));
-            
-            #line 159 "..\..\MainWindow.xaml"
-            this.btn_later.Click += new System.Windows.RoutedEventHandler(this.btn_later_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 17:
-            this.btn_update = ((System.Windows.Controls.Button)(target));
-            
-            #line 161 "..\..\MainWindow.xaml"
-            this.btn_update.Click += new System.Windows.RoutedEventHandler(this.btn_update_Click);
-            
-            #line default
-            #line hidden
-            return;
-            }
-            this._contentLoaded = true;
         }
     }
 }

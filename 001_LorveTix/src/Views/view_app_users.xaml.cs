@@ -8,7 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using static LorveTix.AppClasses.DGPrintClass;
-using static GARREVEL.SOLVEREX_SLUData;
+using GARREVEL;
 
 namespace LorveTix.Views
 {

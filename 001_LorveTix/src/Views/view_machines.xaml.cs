@@ -153,7 +153,7 @@ namespace LorveTix.Views
                 // function is 1 and a pairing error otherwise.
                 if (results.statusCode == 0)
                 {
-                    AppController.ShowMessage(message_overlay.SUCCESS);
+                    AppController.ShowMessage(message_overlay.SUCCESS, "");
                 }
                 else
                 {
@@ -179,7 +179,7 @@ namespace LorveTix.Views
             // Free trial users get the trial message and cannot open the add dialog.
             if (AppController.store.Free_Trial)
             {
-                AppController.ShowMessage(message_overlay.FREE);
+                AppController.ShowMessage(message_overlay.FREE, "");
             }
             else
                 AppController.ShowDialog(new add_machine(this));
@@ -220,12 +220,12 @@ namespace LorveTix.Views
         private void bdr_export_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Export and print both use "Machines" as the title.
-            dg_slus.Export("Machines");
+            dg_slus.Export("Machines", null);
         }
 
         private void bdr_print_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Print("Machines");
+            dg_slus.Print("Machines", null, false);
         }
 
         private void bdr_filter_MouseDown(object sender, MouseButtonEventArgs e)

@@ -394,7 +394,7 @@ namespace LorveTix.Views
                     if (function == 1)
                     {
                         PrintFactory pr = new PrintFactory();
-                        pr.CreateDocument(print_sections, "SOLVEREX Settlement Details", true);
+                        pr.CreateDocument(print_sections, "SOLVEREX Settlement Details", true, null);
                     }
                     else
                     {
@@ -446,7 +446,7 @@ namespace LorveTix.Views
                 {
                     BuildPrint(cd.data.downloaded_data);
                     PrintFactory pr = new PrintFactory();
-                    pr.CreateDocument(print_sections, "SOLVEREX Settlement Details", true);
+                    pr.CreateDocument(print_sections, "SOLVEREX Settlement Details", true, null);
                 }
                 else
                 {
@@ -472,12 +472,12 @@ namespace LorveTix.Views
 
         private void bdr_export_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Export("Settlements");
+            dg_slus.Export("Settlements", null);
         }
 
         private void bdr_print_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Print("Settlements");
+            dg_slus.Print("Settlements", null, false);
         }
 
         private void bdr_download_MouseDown(object sender, MouseButtonEventArgs e)
