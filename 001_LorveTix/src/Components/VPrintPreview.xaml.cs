@@ -90,6 +90,7 @@ namespace LorveTix.Components
 
         private void radioButton_Checked(object sender, RoutedEventArgs e)
         {
+            isLandscape = false;
             if (isLoaded)
             {
                 viewer.Document.PageHeight = height;
@@ -100,6 +101,7 @@ namespace LorveTix.Components
 
         private void radioButton1_Checked(object sender, RoutedEventArgs e)
         {
+            isLandscape = true;
             if (isLoaded)
             {
                 viewer.Document.PageHeight = width;
@@ -111,7 +113,7 @@ namespace LorveTix.Components
         private void OPage_Loaded(object sender, RoutedEventArgs e)
         {
             isLoaded = true;
-            if (isLandscape) radioButton1_Checked(null, null);
+            if (isLandscape) radioButton1.IsChecked = true;
 
             if (v_ParentWindow != null)
             {
@@ -132,7 +134,7 @@ The size of the margins are stated below, your pre-printed paperwork should be i
 
 Header: 65mm from the top of the paper
 Footer: 40mm from the bottom of the paper";
-
+            ShowMessage(header, text);
 
         }
 
@@ -143,7 +145,13 @@ Footer: 40mm from the bottom of the paper";
 
         private void img_save_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            if (AppController.store.Free_Trial)
+            {
+                ShowMessage(message_overlay.FREE, "");
+                return;
+            }
 
+            AppController.ShowBrowser(new FileBrowser(FileSelected, true, "pdf"));
         }
 
         private void FileSelected(string file)

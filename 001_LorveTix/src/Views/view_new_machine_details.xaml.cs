@@ -436,7 +436,7 @@ namespace LorveTix.Views
                     case 0:
                         ShowMessage(Components.message_overlay.SUCCESS, "");
                         current_machine.operatorMachineReference = new_ref;
-                        current_machine.retailerName = ret;
+                        current_machine.retailerName = (string)cbx_retailer.SelectedValue;
                         current_machine.retailerSite = site;
                         current_machine.priceOfPlay = pop;
                         current_machine.cashPriceOfPlay = cpop;

@@ -478,7 +478,7 @@ namespace LorveTix.Views
                 {
                     try
                     {
-                        File.Delete(AppController.offline_data + "\\" + res.Name);
+                        File.Delete(AppController.offline_data + "\\" + res.Name + ".solverex");
                         AppController.ShowMessage(message_overlay.SUCCESS, "");
                         RunSearch();
                     }

@@ -60,7 +60,7 @@ namespace LorveTix.Views
             loaded = true;
 
             cb_advanced.IsChecked = AppController.store.AdvancedSetup;
-            if (AppController.store.Serial.Contains("1212-9887-") || AppController.store.Serial.Contains("1111-2222-"))
+            if (AppController.store.Serial != null && (AppController.store.Serial.Contains("1212-9887-") || AppController.store.Serial.Contains("1111-2222-")))
             {
                 if (AppController.store.Accounts != null)
                 {
@@ -183,7 +183,7 @@ namespace LorveTix.Views
                 AppController.store.API_Configured = true;
 
                 AppController.SaveStores();
-                if(AppController.store.Serial.Contains("1212-9887-") || AppController.store.Serial.Contains("1111-2222-"))
+                if(AppController.store.Serial != null && (AppController.store.Serial.Contains("1212-9887-") || AppController.store.Serial.Contains("1111-2222-")))
                 {
                     btn_save.Visibility = Visibility.Visible;
                 }
