@@ -2,6 +2,8 @@
 // are the client's own (GARREVEL), so the JSON names are the same on both sides. Any non-empty
 // Authorization header is accepted (the Cognito stand-in signs anyone in). Seed timestamps are days
 // before now (any property named *timestamp*/*datetime*), turned into ms since 1970 at load.
+// A machine's className is its type's without "Type" ("MultiplayPulseMachine": the details page
+// shows prices for that one, add_machine tests the type's "MultiplayPulseMachineType").
 using GARREVEL;
 using GARREVEL.Serialise;
 using Newtonsoft.Json.Linq;
@@ -137,7 +139,7 @@ namespace SolverexStandIn
                     }
                     machine.machineDescription = t.awpTypeDescription;
                     machine.awpManufacturer = t.awpManufacturer;
-                    machine.className = t.className;
+                    machine.className = t.className.Replace("MachineType", "Machine");
                     machine.operatorMachineReference = (string)d["operatorMachineReference"];
                     machine.machineNotes = (string)d["machineNotes"];
                     machine.retailerName = data.retailers.FirstOrDefault(r => r.retailerToken == (string)d["retailerToken"])?.retailerName;
@@ -168,7 +170,7 @@ namespace SolverexStandIn
                     machine.machineTypeToken = newType;
                     machine.machineDescription = t.awpTypeDescription;
                     machine.awpManufacturer = t.awpManufacturer;
-                    machine.className = t.className;
+                    machine.className = t.className.Replace("MachineType", "Machine");
                     if (linked != null)
                     {
                         linked.manufacturersAwpSerialNumber = newSerial;

@@ -30,13 +30,14 @@ namespace SolverexStandIn
         {
             StandInServer server = new StandInServer();
             SolverexApi state = SolverexApi.Load(options.SeedFile);
-            server.api = Listen(options.Port, context =>
+            server.api = Listen(options.Port, "127.0.0.1", context =>
             {
                 string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 Reply(context, 200, "application/json", Encoding.UTF8.GetBytes(state.Handle(body, context.Request.Headers["Authorization"])));
             });
             if (options.FeedPort != 0)
-                server.feed = Listen(options.FeedPort, context =>
+                // any host name: the program asks for blog.vmasystems.example, pointed here by a hosts entry
+                server.feed = Listen(options.FeedPort, "+", context =>
                 {
                     if (context.Request.Url.AbsolutePath.TrimEnd('/') == "/category/solverex/feed")
                         Reply(context, 200, "application/rss+xml", File.ReadAllBytes(options.FeedFile));
@@ -52,10 +53,10 @@ namespace SolverexStandIn
             return server;
         }
 
-        private static HttpListener Listen(int port, Action<HttpListenerContext> handle)
+        private static HttpListener Listen(int port, string host, Action<HttpListenerContext> handle)
         {
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://" + host + ":" + port + "/");
             listener.Start();
             Task.Run(async () =>
             {

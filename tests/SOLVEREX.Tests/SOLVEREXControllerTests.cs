@@ -92,7 +92,7 @@ namespace SOLVEREX.Tests
             SOLVEREX_AWPMachine m = Find(c, serial);
             Assert.Equal("Station Arcade", m.retailerName);
             Assert.Equal("Pulse Multiplay 5", m.machineDescription);
-            Assert.Equal("MultiplayPulseMachineType", m.className);
+            Assert.Equal("MultiplayPulseMachine", m.className);
             Assert.Equal("notAuthorised", m.initialRegistrationAuthorisationState);
 
             Assert.Equal(0, c.CreateMachine(serial, "TYP-PULSE-5", "OP-NEW", "edited", "RET-001", "Bar", "02:00:00:00:00:10", "").statusCode);

@@ -417,7 +417,7 @@ namespace LorveTix.AppClasses
                             switch (c.Type)
                             {
                                 case 0://string
-                                    rep += "\"" + val.ToString().Replace("\r\n", " ") + "\"";//dont want carriage returns appearing in our csv
+                                    rep += "\"" + Convert.ToString(val).Replace("\r\n", " ") + "\"";//dont want carriage returns appearing in our csv
                                     break;
                                 case 1://int
                                     rep += val.ToString();
