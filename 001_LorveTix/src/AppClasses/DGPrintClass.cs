@@ -448,7 +448,7 @@ namespace LorveTix.AppClasses
                                     break;
                                 case 7://money
                                     rep += string.Format("{0:N2}", val).Replace(",", "");
-                                    if (c.TotalColumn) Total[ColIndex] += (decimal)val;
+                                    if (c.TotalColumn) Total[ColIndex] += Convert.ToDecimal(val);
                                     break;
                                 case 8://time
                                     rep += c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val);
@@ -651,7 +651,7 @@ namespace LorveTix.AppClasses
                                     ws.Cell(row, ColIndex + 1).SetValue(val);
                                     ws.Cell(row, ColIndex + 1).DataType = ClosedXML.Excel.XLDataType.Number;
                                     ws.Cell(row, ColIndex + 1).Style.DateFormat.Format = "#,##0.00";
-                                    if (col.TotalColumn) Total[ColIndex] += (decimal)val;
+                                    if (col.TotalColumn) Total[ColIndex] += Convert.ToDecimal(val);
                                     break;
                                 case 8://time
                                     ws.Cell(row, ColIndex + 1).SetValue(val);
@@ -1327,7 +1327,7 @@ namespace LorveTix.AppClasses
 
                                     if (c.TotalColumn)
                                     {
-                                        Total[j] += (decimal)val;
+                                        Total[j] += Convert.ToDecimal(val);
                                     }
                                     break;
                                 case 8://Time

@@ -215,8 +215,8 @@ namespace LorveTix.Views
 
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // The trial banner's link moves the main menu selection to index 10.
-            AppController.main.lv_menu.SelectedIndex = 10;
+            // The trial banner's link opens the Upgrade page.
+            AppController.main.lv_menu.SelectedItem = AppController.main.upgrade_menu;
         }
     }
 }

@@ -101,7 +101,7 @@ namespace LorveTix.Views
         {
             if (!file_worker.IsBusy)
             {
-                files.Clear();
+                files = new ObservableCollection<OFL_DataStore>();
                 AppController.ShowLoadingSplash();
                 file_worker.RunWorkerAsync();
             }

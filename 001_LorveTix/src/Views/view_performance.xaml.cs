@@ -450,7 +450,7 @@ namespace LorveTix.Views
 
         private void img_next_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (current_key < 6)
+            if (current_key < days)
                 current_key += 1;
 
             GetDataPointInfo();
