@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 
 namespace LorveTix.AppClasses
@@ -10,49 +9,11 @@ namespace LorveTix.AppClasses
 
         public static void RegisterSoftware(RegistrationComplete handle, string serial)
         {
-            RunRegistration v_reg = new RunRegistration(handle, serial);
-            v_reg.run();
-        }
-
-        private class RunRegistration
-        {
-            RegistrationComplete mx_handler;
-            string mx_serial;
-            int _result;
-
-            public RunRegistration(RegistrationComplete handle, string serial)
-            {
-                mx_handler = handle;
-                mx_serial = serial;
-                _result = 0;
-            }
-
-            public void run()
-            {
-                BackgroundWorker bw = new BackgroundWorker();
-                bw.WorkerSupportsCancellation = false;
-                bw.WorkerReportsProgress = false;
-                bw.DoWork += bw_DoWork;
-                bw.RunWorkerCompleted += bw_RunWorkerCompleted;
-                bw.RunWorkerAsync();
-            }
-
-            private void bw_DoWork(object sender, DoWorkEventArgs e)
-            {
-                try
-                {
-                    _result = Register(mx_serial);
-                }
-                catch (Exception)
-                {
-                    _result = 0;
-                }
-            }
-
-            private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-            {
-                mx_handler(_result);
-            }
+            // The server is asked on a worker; the result comes back on the calling (UI) thread.
+            BackgroundWorker bw = new BackgroundWorker();
+            bw.DoWork += (sender, e) => e.Result = Register(serial);
+            bw.RunWorkerCompleted += (sender, e) => handle(e.Error == null ? (int)e.Result : 0);
+            bw.RunWorkerAsync();
         }
 
         private static int Register(string serial)
