@@ -200,6 +200,8 @@ namespace LorveTix.AppClasses
             PageName = "";
             v_ResizeEvent = new SizeChangedEventHandler(OverlayResize);
             TextColour = (SolidColorBrush)FindResource("ControlTextBrush");
+            SetResourceReference(BackgroundProperty, "PageBrush");
+            SetResourceReference(ForegroundProperty, "TextBrush");
 
             Changes = 0;
         }

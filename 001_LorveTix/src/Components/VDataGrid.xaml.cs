@@ -112,6 +112,7 @@ namespace LorveTix.Components
         public void RefreshMessage()
         {
             this.main_datagird_SourceUpdated(null, null);
+            dg_totals.sumTotals();
         }
 
         public void ShowMessage(bool show)

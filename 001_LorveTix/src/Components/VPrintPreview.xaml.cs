@@ -41,6 +41,7 @@ namespace LorveTix.Components
             isLandscape = IsLandscape;
             CrossThreadFunction.AttachToCurrentThread(doc);
             doc.Background = System.Windows.Media.Brushes.White;
+            doc.Foreground = System.Windows.Media.Brushes.Black;
             viewer.Document = doc;
             viewer.Document.PageHeight = height;
             viewer.Document.PageWidth = width;
