@@ -205,7 +205,7 @@ namespace LorveTix.AppClasses
                             Width = Width,
                             ElementStyle = ColumnEdit ? (Style)Application.Current.FindResource("CheckBoxStyle")
                                 : (Style)Application.Current.FindResource("LockedCheckBoxStyle"),
-                            IsReadOnly = ColumnEdit
+                            IsReadOnly = !ColumnEdit
                         };
                     case 7: //Money is displayed with two decimal places right aligned
                         var col7 = new DataGridTextColumn
@@ -351,7 +351,7 @@ namespace LorveTix.AppClasses
             ShowHeaders = true;
             ReportHeader = "";
             ReportDescription = "";
-            Delimiter = "'";
+            Delimiter = ",";
         }
         public List<DGColumn> Columns { get; set; }
         public List<DGDataGroup> DataGroups { get; set; }
@@ -367,23 +367,24 @@ namespace LorveTix.AppClasses
 
         public bool PrintToCSV(string fileLocation)
         {
+            System.IO.StreamWriter reportCSV = null;
             try
             {
-                System.IO.StreamWriter reportCSV = new System.IO.StreamWriter(fileLocation);
+                reportCSV = new System.IO.StreamWriter(fileLocation);
                 //Write the headers
-                decimal[] Total = new decimal[Columns.Count];
                 if (ShowHeaders)
                 {
                     string HeaderList = "";
                     foreach (DGColumn dc in Columns)
                     {
-                        HeaderList += dc.Header + ",";
+                        HeaderList += dc.Header + Delimiter;
                     }
                     reportCSV.WriteLine(HeaderList);
                 }
                 foreach (DGDataGroup grp in DataGroups)
                 {
                     int ColCount = Columns.Count;
+                    decimal[] Total = new decimal[Columns.Count];
                     foreach (var d in grp.Data)
                     {
                         string rep = "";
@@ -434,7 +435,7 @@ namespace LorveTix.AppClasses
                                     rep += string.Format("{0:dd/MM/yyyy HH:mm}", val);
                                     break;
                                 case 5://timespan
-                                    rep += string.Format("{0:dd:hh:mm}", val);
+                                    rep += string.Format("{0:d':'hh':'mm}", val);
                                     break;
                                 case 6://bool
                                     int b = 0;
@@ -505,7 +506,7 @@ namespace LorveTix.AppClasses
                         int j = 0;
                         while (j < ColCount)
                         {
-                            if (j > 0) Totals += ",";
+                            if (j > 0) Totals += Delimiter;
                             DGColumn column = Columns[j];
                             if (column.TotalColumn) Totals += Total[j];
                             j++;
@@ -518,6 +519,7 @@ namespace LorveTix.AppClasses
             }
             catch
             {
+                if (reportCSV != null) reportCSV.Close();
                 return false;
             }
         }
@@ -526,7 +528,6 @@ namespace LorveTix.AppClasses
         {
             try
             {
-                decimal[] Total = new decimal[Columns.Count];
                 int c = 0;
                 int row = 1;
 
@@ -581,6 +582,7 @@ namespace LorveTix.AppClasses
                 foreach (DGDataGroup grp in DataGroups)
                 {
                     int ColCount = Columns.Count;
+                    decimal[] Total = new decimal[Columns.Count];
                     foreach (var d in grp.Data)
                     {
                         Type repType = d.GetType();
@@ -803,7 +805,6 @@ namespace LorveTix.AppClasses
 
 
 
-            decimal[] Total = new decimal[Columns.Count];
             Table table = new Table();
             table.RowGroups.Add(new TableRowGroup());
 
@@ -843,8 +844,9 @@ namespace LorveTix.AppClasses
             foreach (DGDataGroup grp in DataGroups)
             {
                 int ColCount = Columns.Count;
+                decimal[] Total = new decimal[Columns.Count];
 
-                if (grp.GroupResults == true)
+                if (grp.GroupResults == true && grp.Data.Count > 0)
                 {
                     object[] _grpData = grp.Data.ToArray();
                     Type repType_ = _grpData[0].GetType();
@@ -934,7 +936,7 @@ namespace LorveTix.AppClasses
                                             switch (c.Type)
                                             {
                                                 case 0://string
-                                                    grpHeaderrParagraph = new Paragraph(new Run(val.ToString()));
+                                                    grpHeaderrParagraph = new Paragraph(new Run(Convert.ToString(val)));
                                                     grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                                     trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
@@ -977,7 +979,7 @@ namespace LorveTix.AppClasses
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                     break;
                                                 case 5://timespan
-                                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd:hh:mm}", val)));
+                                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
                                                     grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                                     trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
@@ -1040,7 +1042,7 @@ namespace LorveTix.AppClasses
                                         switch (c.Type)
                                         {
                                             case 0://string
-                                                grpHeaderrParagraph = new Paragraph(new Run(val.ToString()));
+                                                grpHeaderrParagraph = new Paragraph(new Run(Convert.ToString(val)));
                                                 grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                                 trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
@@ -1082,7 +1084,7 @@ namespace LorveTix.AppClasses
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 break;
                                             case 5://timespan
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd:hh:mm}", val)));
+                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
                                                 grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                                 trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
@@ -1114,7 +1116,7 @@ namespace LorveTix.AppClasses
                                                 }
                                                 break;
                                             case 8://Time
-                                                grpHeaderrParagraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:D:HH:mm:ss}", val)));
+                                                grpHeaderrParagraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val)));
                                                 grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                                 trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
@@ -1133,9 +1135,10 @@ namespace LorveTix.AppClasses
                                                 grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                                 trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
-                                                if (c.TotalColumn)
+                                                if (c.TotalColumn && val != null)
                                                 {
                                                     Total[j] += (int)val;
+                                                    groupTotal[j] += (int)val;
                                                 }
                                                 break;
                                             case 12://Nullable Double
@@ -1331,7 +1334,7 @@ namespace LorveTix.AppClasses
                                     }
                                     break;
                                 case 8://Time
-                                    grpHeaderrParagraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:D:HH:mm:ss}", val)));
+                                    grpHeaderrParagraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val)));
                                     grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
 
                                     trow.Cells.Add(new TableCell(grpHeaderrParagraph)
@@ -1351,7 +1354,7 @@ namespace LorveTix.AppClasses
                                     grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                     trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
-                                    if (c.TotalColumn)
+                                    if (c.TotalColumn && !Equals(val, ""))
                                     {
                                         Total[j] += (int)val;
                                     }
@@ -1361,7 +1364,7 @@ namespace LorveTix.AppClasses
                                     grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
                                     trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
-                                    if (c.TotalColumn && val != null)
+                                    if (c.TotalColumn && !Equals(val, ""))
                                     {
                                         Total[j] += (decimal)val;
                                     }
@@ -1372,7 +1375,7 @@ namespace LorveTix.AppClasses
                                     trow.Cells.Add(new TableCell(grpHeaderrParagraph)
                                     { TextAlignment = TextAlignment.Right });
 
-                                    if (c.TotalColumn && val != null)
+                                    if (c.TotalColumn && !Equals(val, ""))
                                     {
                                         Total[j] += (decimal)val;
                                     }
@@ -1471,7 +1474,6 @@ namespace LorveTix.AppClasses
             }
 
 
-            decimal[] Total = new decimal[Columns.Count];
             report += (IsLandscape) ? "<table style=\"width: " + string.Format("{0:N0}", A4_height).Replace(",", "")
                 + "px \">\r\n" : "<table style=\"width: " + string.Format("{0:N0}", A4_width).Replace(",", "") + "px \">\r\n";
 
@@ -1491,8 +1493,9 @@ namespace LorveTix.AppClasses
             foreach (DGDataGroup grp in DataGroups)
             {
                 int ColCount = Columns.Count;
+                decimal[] Total = new decimal[Columns.Count];
 
-                if (grp.GroupResults == true)
+                if (grp.GroupResults == true && grp.Data.Count > 0)
                 {
                     object[] _grpData = grp.Data.ToArray();
                     Type repType_ = _grpData[0].GetType();
@@ -1575,7 +1578,7 @@ namespace LorveTix.AppClasses
                                                 case 0://string
                                                     report += "<th style=\"text-align:left;\">\r\n";
                                                     report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "")
-                                                        + "px;text-align:left;\">" + System.Net.WebUtility.HtmlEncode(val.ToString()) + "</span></th>\r\n";
+                                                        + "px;text-align:left;\">" + System.Net.WebUtility.HtmlEncode(Convert.ToString(val)) + "</span></th>\r\n";
                                                     break;
                                                 case 1://int
                                                     report += "<th style=\"text-align:left;\">\r\n";
@@ -1593,7 +1596,7 @@ namespace LorveTix.AppClasses
                                                 case 2://decimal
                                                     report += "<th style=\"text-align:right;\">\r\n";
                                                     report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
-                                                        + string.Format("{0:N0}", val) + "</span></th>\r\n";
+                                                        + string.Format("{0:N2}", val) + "</span></th>\r\n";
 
                                                     if (c.TotalColumn)
                                                     {
@@ -1615,7 +1618,7 @@ namespace LorveTix.AppClasses
                                                 case 5://timespan
                                                     report += "<th style=\"text-align:left;\">\r\n";
                                                     report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "")
-                                                        + "px;text-align:left;\">" + string.Format("{0:dd:hh:mm}", val) + "</span></th>\r\n";
+                                                        + "px;text-align:left;\">" + string.Format("{0:d':'hh':'mm}", val) + "</span></th>\r\n";
                                                     break;
                                             }
                                             j++;
@@ -1639,7 +1642,7 @@ namespace LorveTix.AppClasses
                                             {
                                                 report += "<th style=\"text-align:left;\">\r\n";
                                                 report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
-                                                    + string.Format("{0:N0}", groupGF2Total[j]) + "</span></th>\r\n";
+                                                    + string.Format("{0:N2}", groupGF2Total[j]) + "</span></th>\r\n";
                                             }
                                             else
                                             {
@@ -1681,7 +1684,7 @@ namespace LorveTix.AppClasses
                                             case 0://string
                                                 report += "<th style=\"text-align:left;\">\r\n";
                                                 report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "")
-                                                    + "px;text-align:left;\">" + System.Net.WebUtility.HtmlEncode(val.ToString()) + "</span></th>\r\n";
+                                                    + "px;text-align:left;\">" + System.Net.WebUtility.HtmlEncode(Convert.ToString(val)) + "</span></th>\r\n";
                                                 break;
                                             case 1://int
                                                 report += "<th style=\"text-align:left;\">\r\n";
@@ -1698,7 +1701,7 @@ namespace LorveTix.AppClasses
                                             case 2://decimal
                                                 report += "<th style=\"text-align:right;\">\r\n";
                                                 report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
-                                                    + string.Format("{0:N0}", val) + "</span></th>\r\n";
+                                                    + string.Format("{0:N2}", val) + "</span></th>\r\n";
 
                                                 if (c.TotalColumn)
                                                 {
@@ -1719,7 +1722,7 @@ namespace LorveTix.AppClasses
                                             case 5://timespan
                                                 report += "<th style=\"text-align:left;\">\r\n";
                                                 report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "")
-                                                    + "px;text-align:left;\">" + string.Format("{0:dd:hh:mm}", val) + "</span></th>\r\n";
+                                                    + "px;text-align:left;\">" + string.Format("{0:d':'hh':'mm}", val) + "</span></th>\r\n";
                                                 break;
                                         }
                                         j++;
@@ -1742,13 +1745,13 @@ namespace LorveTix.AppClasses
                                     if (c.Type == 2)
                                     {
                                         report += "<th style=\"text-align:left;\">\r\n";
-                                        report += "<span style=\"font - size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
-                                            + string.Format("{0:N0}", groupTotal[j]) + "</span></th>\r\n";
+                                        report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
+                                            + string.Format("{0:N2}", groupTotal[j]) + "</span></th>\r\n";
                                     }
                                     else
                                     {
                                         report += "<th style=\"text-align:left;\">\r\n";
-                                        report += "<span style=\"font - size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "") + "px;text-align:left;\">"
+                                        report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "") + "px;text-align:left;\">"
                                             + string.Format("{0:N0}", groupTotal[j]).Replace(",", "") + "</span></th>\r\n";
                                     }
                                 }
@@ -1776,13 +1779,16 @@ namespace LorveTix.AppClasses
                         {
                             DGColumn c = Columns[j];
                             PropertyInfo pinfo = repType.GetProperty(c.Path);
-                            object val = pinfo.GetValue(o, null);
+                            object val = null;
+                            if (c.Path.Contains('.')) val = getValue(o, c.Path.Split('.'), 0);
+                            else if (repType == typeof(ExpandoObject)) ((IDictionary<string, object>)o).TryGetValue(c.Path, out val);
+                            else val = pinfo.GetValue(o, null);
                             switch (c.Type)
                             {
                                 case 0://string
                                     report += "<th style=\"text-align:left;\">\r\n";
                                     report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "")
-                                        + "px;text-align:left;\">" + System.Net.WebUtility.HtmlEncode(val.ToString()) + "</span></th>\r\n";
+                                        + "px;text-align:left;\">" + System.Net.WebUtility.HtmlEncode(Convert.ToString(val)) + "</span></th>\r\n";
                                     break;
                                 case 1://int
                                     report += "<th style=\"text-align:left;\">\r\n";
@@ -1798,7 +1804,7 @@ namespace LorveTix.AppClasses
                                 case 2://decimal
                                     report += "<th style=\"text-align:right;\">\r\n";
                                     report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
-                                        + string.Format("{0:N0}", val) + "</span></th>\r\n";
+                                        + string.Format("{0:N2}", val) + "</span></th>\r\n";
 
                                     if (c.TotalColumn)
                                     {
@@ -1819,7 +1825,7 @@ namespace LorveTix.AppClasses
                                 case 5://timespan
                                     report += "<th style=\"text-align:left;\">\r\n";
                                     report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "")
-                                        + "px;text-align:left;\">" + string.Format("{0:dd:hh:mm}", val) + "</span></th>\r\n";
+                                        + "px;text-align:left;\">" + string.Format("{0:d':'hh':'mm}", val) + "</span></th>\r\n";
                                     break;
                             }
                             j++;
@@ -1843,13 +1849,13 @@ namespace LorveTix.AppClasses
                             if (c.Type == 2)
                             {
                                 report += "<th style=\"text-align:left;\">\r\n";
-                                report += "<span style=\"font - size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + ";text-align:right;\">"
-                                    + string.Format("{0:N0}", (Total[j])) + "</span></th>\r\n";
+                                report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
+                                    + string.Format("{0:N2}", (Total[j])) + "</span></th>\r\n";
                             }
                             else
                             {
                                 report += "<th style=\"text-align:left;\">\r\n";
-                                report += "<span style=\"font - size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "") + ";\">"
+                                report += "<span style=\"font-size:" + string.Format("{0:N0}", (12 * c.PrintFontScale)).Replace(",", "") + "px;\">"
                                     + string.Format("{0:N0}", (Total[j])).Replace(",", "") + "</span></th>\r\n";
                             }
 

@@ -53,14 +53,14 @@ namespace LorveTix.AppClasses
                         v_temp.Blocks.Add(paragraph);
                         break;
                     case PrintBlock.TYPE_HEADER:
-                        paragraph = new Paragraph(new Run(p.Text) { FontSize = 18, FontWeight = p.IsBold ? FontWeights.Bold : FontWeights.Normal });
+                        paragraph = new Paragraph(new Run(p.Text) { FontWeight = p.IsBold ? FontWeights.Bold : FontWeights.Normal }) { FontSize = 18 };
                         paragraph.Margin = new Thickness(0, 0, 0, 15);
                         if (p.FontSize > 0)
                             paragraph.FontSize = p.FontSize;
                         v_temp.Blocks.Add(paragraph);
                         break;
                     case PrintBlock.TYPE_SUBHEADER:
-                        paragraph = new Paragraph(new Run(p.Text) { FontSize = 14, FontWeight = FontWeights.Bold });
+                        paragraph = new Paragraph(new Run(p.Text) { FontWeight = FontWeights.Bold }) { FontSize = 14 };
                         paragraph.Margin = new Thickness(0, 0, 0, 12);
                         if (p.FontSize > 0)
                             paragraph.FontSize = p.FontSize;
