@@ -64,7 +64,7 @@ namespace LorveTix.Components
             months.Add("DEC", 12);
 
             months.Add("JANUARY", 1);
-            months.Add("FEBUARY", 2);
+            months.Add("FEBRUARY", 2);
             months.Add("MARCH", 3);
             months.Add("APRIL", 4);
             months.Add("JUNE", 6);
@@ -127,6 +127,8 @@ namespace LorveTix.Components
                     {
                         the_part.hour_number = int.Parse(split[0]);
                         the_part.minute_number = int.Parse(split[1]);
+                        if (pm == true && the_part.hour_number < 12 && the_part.hour_number > 0) the_part.hour_number += 12;
+                        if (am == true && the_part.hour_number == 12) the_part.hour_number = 0;
                         the_part.type = part.TYPE_TIMEVALUE;
                     }
                     catch
@@ -145,6 +147,8 @@ namespace LorveTix.Components
                     {
                         the_part.hour_number = int.Parse(split[0]);
                         the_part.minute_number = int.Parse(split[1]);
+                        if (pm == true && the_part.hour_number < 12 && the_part.hour_number > 0) the_part.hour_number += 12;
+                        if (am == true && the_part.hour_number == 12) the_part.hour_number = 0;
                         the_part.type = part.TYPE_TIMEVALUE;
                     }
                     catch
@@ -178,7 +182,7 @@ namespace LorveTix.Components
                     case "next": case "in": the_part.type = part.TYPE_CALC_INCREASE; break;
                 }
             }
-            else if ((data.ToLower().EndsWith("st") || data.ToLower().EndsWith("nd") || data.ToLower().EndsWith("rd") || data.ToLower().EndsWith("th")) && data.Length > 2)
+            else if ((data.ToLower().EndsWith("st") || data.ToLower().EndsWith("nd") || data.ToLower().EndsWith("rd") || data.ToLower().EndsWith("th")) && data.Length > 2 && char.IsDigit(data[0]))
             {
                 string tdata = data.Substring(0, data.Length - 2);
                 try
@@ -267,6 +271,10 @@ namespace LorveTix.Components
                         if (pm == true && vv < 12 && vv > 0)
                         {
                             the_part.hour_number = vv + 12;
+                        }
+                        else if (am == true && vv == 12)
+                        {
+                            the_part.hour_number = 0;
                         }
                     }
                     else if (data.Length == 4)
@@ -381,12 +389,16 @@ namespace LorveTix.Components
                                     vl_year_from = vl.date_value.Year;
                                     vl_month_from = vl.date_value.Month;
                                     vl_day_from = vl.date_value.Day;
+                                    vl_hour_from = vl.date_value.Hour;
+                                    vl_minute_from = vl.date_value.Minute;
                                 }
                                 else
                                 {
                                     vl_year_to = vl.date_value.Year;
                                     vl_month_to = vl.date_value.Month;
                                     vl_day_to = vl.date_value.Day;
+                                    vl_hour_to = vl.date_value.Hour;
+                                    vl_minute_to = vl.date_value.Minute;
                                     has_end_date = true;
                                 }
                             }
@@ -400,12 +412,16 @@ namespace LorveTix.Components
                                     vl_year_from = vl.date_value.Year;
                                     vl_month_from = vl.date_value.Month;
                                     vl_day_from = vl.date_value.Day;
+                                    vl_hour_from = vl.date_value.Hour;
+                                    vl_minute_from = vl.date_value.Minute;
                                 }
                                 else
                                 {
                                     vl_year_to = vl.date_value.Year;
                                     vl_month_to = vl.date_value.Month;
                                     vl_day_to = vl.date_value.Day;
+                                    vl_hour_to = vl.date_value.Hour;
+                                    vl_minute_to = vl.date_value.Minute;
                                     has_end_date = true;
                                 }
                             }
@@ -544,11 +560,11 @@ namespace LorveTix.Components
                     }
                 }
 
-                if (vl_year_from > 0 && vl_month_from > 0 && vl_day_from > 0)
+                if (vl_year_from > 0 || vl_month_from > 0 || vl_day_from > 0)
                 {
                     from_result = true;
                 }
-                if (vl_year_to > 0 && vl_month_to > 0 && vl_day_to > 0)
+                if (vl_year_to > 0 || vl_month_to > 0 || vl_day_to > 0)
                 {
                     to_result = true;
                 }
@@ -556,8 +572,8 @@ namespace LorveTix.Components
                 this.date_from = new DateTime(vl_year_from < 0 ? DateTime.Now.Date.Year : vl_year_from,
                                               vl_month_from < 0 ? DateTime.Now.Date.Month : vl_month_from,
                                               vl_day_from < 0 ? DateTime.Now.Date.Day : vl_day_from,
-                                              vl_hour_from < 0 ? DateTime.Now.Date.Hour : vl_hour_from,
-                                              vl_minute_from < 0 ? DateTime.Now.Date.Minute : vl_minute_from,
+                                              vl_hour_from < 0 ? DateTime.Now.Hour : vl_hour_from,
+                                              vl_minute_from < 0 ? DateTime.Now.Minute : vl_minute_from,
                                               0);
 
                 if (to_result)
@@ -565,8 +581,8 @@ namespace LorveTix.Components
                     this.date_to = new DateTime(vl_year_to < 0 ? this.date_from.Date.Year : vl_year_to,
                                                 vl_month_to < 0 ? this.date_from.Date.Month : vl_month_to,
                                                 vl_day_to < 0 ? this.date_from.Date.Day : vl_day_to,
-                                                vl_hour_to < 0 ? this.date_from.Date.Hour : vl_hour_to,
-                                                vl_minute_to < 0 ? this.date_from.Date.Minute : vl_minute_to,
+                                                vl_hour_to < 0 ? this.date_from.Hour : vl_hour_to,
+                                                vl_minute_to < 0 ? this.date_from.Minute : vl_minute_to,
                                                 0);
                     to_result = true;
                 }
@@ -589,7 +605,8 @@ namespace LorveTix.Components
             }
             catch
             {
-
+                from_result = false;
+                to_result = false;
             }
         }
     }

@@ -24,7 +24,7 @@ namespace LorveTix.Components
         /// Captured in the constructor from the starting Foreground brush.
         /// </summary>
         private Brush originalColor;
-        private SolidColorBrush LabelError;
+        private SolidColorBrush LabelError = Brushes.Red;
 
         // Holds the number for WPF binding...
         public int Number
@@ -141,7 +141,8 @@ namespace LorveTix.Components
                 {
                     // Spaces are removed only for the checks above, and the unmodified Text is
                     // what gets parsed.
-                    Number = Convert.ToInt32(Text);
+                    int value;
+                    Number = int.TryParse(Text, out value) ? value : 0;
                     RaisePropertyChanged("Number");
                 }
             }
