@@ -150,6 +150,7 @@ namespace LorveTix.Components
             keyHandler = new KeyEventHandler(OnKeyDown);
 
             mainGrid.ColumnDefinitions.Clear();
+            mainGrid.Children.Clear();
 
             int iCount = 0;
             while (iCount < _datagrid.Columns.Count)
@@ -166,7 +167,7 @@ namespace LorveTix.Components
                 widthBinding.Mode = System.Windows.Data.BindingMode.OneWay;
                 widthBinding.Source = column;
 
-                ColumnDefinition cd = mainGrid.ColumnDefinitions[(column.DisplayIndex > 0) ? column.DisplayIndex : iCount];
+                ColumnDefinition cd = mainGrid.ColumnDefinitions[(column.DisplayIndex >= 0) ? column.DisplayIndex : iCount];
                 cd.SetBinding(ColumnDefinition.WidthProperty, widthBinding);
 
                 if (column.GetType() != typeof(System.Windows.Controls.DataGridCheckBoxColumn))
@@ -191,7 +192,7 @@ namespace LorveTix.Components
 
                     border.Child = txt;
 
-                    Grid.SetColumn(border, iCount);
+                    Grid.SetColumn(border, (column.DisplayIndex >= 0) ? column.DisplayIndex : iCount);
                     Grid.SetColumnSpan(border, 1);
                     mainGrid.Children.Add(border);
 
@@ -208,7 +209,7 @@ namespace LorveTix.Components
                     ch.Style = (Style)FindResource("BlackCheckBox");
                     ch.Opacity = 0.7;
 
-                    Grid.SetColumn(ch, iCount);
+                    Grid.SetColumn(ch, (column.DisplayIndex >= 0) ? column.DisplayIndex : iCount);
                     Grid.SetColumnSpan(ch, 1);
                     mainGrid.Children.Add(ch);
 

@@ -124,7 +124,7 @@ namespace LorveTix.Components
                 Binding b = new Binding("ActualWidth");
                 b.Mode = BindingMode.OneWay;
                 b.Source = col;
-                ColumnDefinition c = this.mainGrid.ColumnDefinitions[col.DisplayIndex > 0 ? col.DisplayIndex : colCount];
+                ColumnDefinition c = this.mainGrid.ColumnDefinitions[col.DisplayIndex >= 0 ? col.DisplayIndex : colCount];
                 c.SetBinding(ColumnDefinition.WidthProperty, b);
                 if (col.GetType() != typeof(DataGridCheckBoxColumn))
                 {
@@ -148,7 +148,7 @@ namespace LorveTix.Components
                     t.IsReadOnly = true;
                     t.TextAlignment = TextAlignment.Right;
                     t.Visibility = Visibility.Collapsed;
-                    Grid.SetColumn(t, colCount);
+                    Grid.SetColumn(t, col.DisplayIndex >= 0 ? col.DisplayIndex : colCount);
                     Grid.SetColumnSpan(t, 1);
                     this.mainGrid.Children.Add(t);
 
@@ -194,6 +194,7 @@ namespace LorveTix.Components
                     t.Visibility = Visibility.Collapsed;
                 }
             }
+            if (_textBoxes == null) return;
             foreach (int c in _totalColumns)
             {
                 _textBoxes[c].Visibility = Visibility.Visible;
@@ -248,6 +249,7 @@ namespace LorveTix.Components
                     count++;
                 }
             }
+            if (_textBoxes == null) return;
             foreach (int c in _averageColumns)
             {
                 _textBoxes[c].Visibility = Visibility.Visible;
@@ -429,7 +431,7 @@ namespace LorveTix.Components
                                             intSum += (int)getObjectValue(item, b.Path.Path.ToString(), false);
                                         }
                                     }
-                                    _textBoxes[a].Text = String.Format("{0:N0}", intSum);
+                                    _textBoxes[a].Text = String.Format("{0:N0}", (double)intSum / _datagrid.Items.Count);
                                 }
                                 if (prop.PropertyType == typeof(double))
                                 {
@@ -444,7 +446,7 @@ namespace LorveTix.Components
                                             doubleSum += (double)getObjectValue(item, b.Path.Path.ToString(), false);
                                         }
                                     }
-                                    _textBoxes[a].Text = String.Format("{0:N2}", doubleSum);
+                                    _textBoxes[a].Text = String.Format("{0:N2}", doubleSum / _datagrid.Items.Count);
                                 }
                                 if (prop.PropertyType == typeof(decimal))
                                 {

@@ -141,8 +141,8 @@ namespace LorveTix.Components
             if (!IsSave)
             {
                 tbx_Path.Text = Path;
-                SelectionPath = Path;
             }
+            SelectionPath = Path;
 
             string[] dirs = new string[0] ;
             try { dirs = Directory.GetDirectories(Path); }
@@ -173,7 +173,7 @@ namespace LorveTix.Components
                         if (target.Length > 2)
                         {
                             FileInfo ffi = new FileInfo(target);
-                            if (ffi.Extension.Length > 0)
+                            if (!Directory.Exists(target))
                             {
                                 CurrentDirectory.Add(new BrowseItem() { Name = fi.Name, Path = ffi.FullName, IsDirectory = false, Image = "/SOLVEREX Panel;component/Images/blue_file.png" });
                             }
@@ -318,7 +318,7 @@ namespace LorveTix.Components
                 BrowseItem di = (BrowseItem)DirectoryView.SelectedItem;
                 SelectedItem = di;
                 if ( !IsSave) tbx_Path.Text = di.Path;
-                SelectionPath = di.Path;
+                SelectionPath = (IsSave && !di.IsDirectory) ? LastPath : di.Path;
             }
         }
 
@@ -430,12 +430,12 @@ namespace LorveTix.Components
                     if ( tbx_Path.Text.Length > 0)
                     {
                         DirectoryInfo di = new DirectoryInfo(SelectionPath);
-                        string[] name = tbx_Path.Text.Split('.');
+                        string name = tbx_Path.Text.EndsWith("." + Extension, StringComparison.OrdinalIgnoreCase) ? tbx_Path.Text.Substring(0, tbx_Path.Text.Length - Extension.Length - 1) : tbx_Path.Text;
                         if (isdirect)
                         {
-                            save_select(di.FullName + "\\" + name[0] + "." + Extension);
+                            save_select(di.FullName + "\\" + name + "." + Extension);
                         }
-                        else TargetTextBox.Text = di.FullName + "\\" + name[0] + "." + Extension;
+                        else TargetTextBox.Text = di.FullName + "\\" + name + "." + Extension;
                         Close();
                     }
                     else ShowMessage(message_overlay.REQUIRED, "Please enter a file name");                   

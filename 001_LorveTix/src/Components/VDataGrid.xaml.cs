@@ -27,8 +27,8 @@ namespace LorveTix.Components
     /// </summary>
     public partial class VDataGrid : UserControl
     {
-        public static readonly DependencyProperty ShowTotalsProperty = DependencyProperty.Register("ShowTotals", typeof(bool), typeof(VDataGrid));
-        public static readonly DependencyProperty ShowCountProperty = DependencyProperty.Register("ShowCount", typeof(bool), typeof(VDataGrid));
+        public static readonly DependencyProperty ShowTotalsProperty = DependencyProperty.Register("ShowTotals", typeof(bool), typeof(VDataGrid), new PropertyMetadata(false, (d, e) => ((VDataGrid)d).ShowTotalsBar()));
+        public static readonly DependencyProperty ShowCountProperty = DependencyProperty.Register("ShowCount", typeof(bool), typeof(VDataGrid), new PropertyMetadata(false, (d, e) => ((VDataGrid)d).ShowTotalsBar()));
         public static readonly DependencyProperty DataGridProperty = DependencyProperty.Register("DataGrid", typeof(DataGrid), typeof(VDataGrid));
         public static readonly DependencyProperty InPageStyleProperty = DependencyProperty.Register("InPageStyle", typeof(bool), typeof(VDataGrid));
         public static readonly DependencyProperty RoundedBottomProperty = DependencyProperty.Register("RoundedBottom", typeof(bool), typeof(VDataGrid));
@@ -36,7 +36,7 @@ namespace LorveTix.Components
         public bool ShowTotals
         {
             get { return (bool)GetValue(ShowTotalsProperty); }
-            set { SetValue(ShowTotalsProperty, value); ShowTotalsBar(); }
+            set { SetValue(ShowTotalsProperty, value); }
         }
 
         public bool InPageStyle
@@ -48,7 +48,7 @@ namespace LorveTix.Components
         public bool ShowCount
         {
             get { return (bool)GetValue(ShowCountProperty); }
-            set { SetValue(ShowCountProperty, value); ShowTotalsBar(); }
+            set { SetValue(ShowCountProperty, value); }
         }
 
         public bool RoundedBottom
@@ -456,12 +456,12 @@ namespace LorveTix.Components
 
                         if (dg_column.TotalColumn)
                         {
-                            total_columns.Add(column.DisplayIndex);
+                            total_columns.Add(main_datagird.Columns.IndexOf(column));
                         }
 
                         else if (dg_column.AverageColumn)
                         {
-                            average_columns.Add(column.DisplayIndex);
+                            average_columns.Add(main_datagird.Columns.IndexOf(column));
                         }
 
                         dg_column.Width = Convert.ToInt32(column.ActualWidth);
@@ -597,7 +597,7 @@ namespace LorveTix.Components
             if (print_page != null)
                 print_page.HideLoadingSplash();
 
-            if (document != null)
+            if (e.Error == null && document != null)
             {
                 SimpleDelegate pd = new SimpleDelegate(() =>
                 {

@@ -47,6 +47,7 @@ namespace LorveTix.Components
 		/// </summary>
 		public void Show(string header, string message, OPage page)
 		{
+			this.CancelTimer();
 			this.bdr_image.Visibility = Visibility.Hidden;
 			this.tbk_message.Visibility = Visibility.Visible;
 			this.btn_done.Visibility = Visibility.Visible;
