@@ -11,11 +11,12 @@ namespace LorveTix.AppClasses
 
         public string Transmit(string message)
         {
+            TcpClient client = null;
             try
             {
                 byte[] String; //buffer in which the received memory will be stored.
                 System.Net.IPAddress IP = System.Net.Dns.GetHostEntry("activation.vendor.example").AddressList[0];
-                TcpClient client = new TcpClient(IP.ToString(), 30200); //Attempts to connect to the target server at port on IP.
+                client = new TcpClient(IP.ToString(), 30200); //Attempts to connect to the target server at port on IP.
                 byte[] messageToSend = System.Text.Encoding.ASCII.GetBytes(message); //Packages the selected string into memory.
                 NetworkStream sourceStream = client.GetStream(); //Sets the stream
                 byte[] intBytes = new byte[4];
@@ -82,6 +83,10 @@ namespace LorveTix.AppClasses
                 string error = "Fail"; //Ignore error and return unsuccessful result.
                 return error;
             }
+            finally
+            {
+                if (client != null) client.Close();
+            }
 
         }
 
@@ -110,11 +115,12 @@ namespace LorveTix.AppClasses
         {
             part_count = 0;
             byte[] To_Return;
+            TcpClient client = null;
             try
             {
                 int part_amount;
                 System.Net.IPAddress IP = System.Net.Dns.GetHostEntry("activation.vendor.example").AddressList[0];
-                TcpClient client = new TcpClient(IP.ToString(), 30200); //Attempts to connect to the target server at port on IP.
+                client = new TcpClient(IP.ToString(), 30200); //Attempts to connect to the target server at port on IP.
                 byte[] messageToSend = System.Text.Encoding.ASCII.GetBytes(message); //Packages the selected string into memory.
                 NetworkStream sourceStream = client.GetStream(); //Sets the stream
                 byte[] intBytes = new byte[4];
@@ -188,6 +194,10 @@ namespace LorveTix.AppClasses
                 download_error = true;
                 return To_Return; //Ignore error and return unsuccessful result.
 
+            }
+            finally
+            {
+                if (client != null) client.Close();
             }
 
         }

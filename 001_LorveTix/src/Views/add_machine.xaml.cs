@@ -105,7 +105,7 @@ namespace LorveTix.Views
                 if (response.statusCode == 0)
                 {
                     AppController.SOLVEREX_Controller.AWP_Types = response;
-                    AppController.SOLVEREX_Controller.SOLVEREX_Retailers = _retailers;
+                    AppController.SOLVEREX_Controller.SOLVEREX_Retailers = _retailers.statusCode == 0 ? _retailers : null;
                     AppController.SOLVEREX_Controller.Types_Refreshed = DateTime.Now;
                     e.Result = 1;
                 }

@@ -183,9 +183,8 @@ namespace LorveTix.Views
             try
             {
                 string url = "http://blog.vmasystems.example/category/solverex/feed";
-                XmlReader reader = XmlReader.Create(url);
-                feed = SyndicationFeed.Load(reader);
-                reader.Close();
+                using (XmlReader reader = XmlReader.Create(url))
+                    feed = SyndicationFeed.Load(reader);
             }
             catch (Exception)
             {

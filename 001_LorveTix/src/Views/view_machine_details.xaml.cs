@@ -23,7 +23,7 @@ namespace LorveTix.Views
         SOLVEREX_SLUResponse _slu_response = null;
         SOLVEREX_RetailerResponse _retailers = null;
 
-        int function;
+        int function, running;
         private string new_ref;
         private string slu_serial;
         private string notes;
@@ -157,6 +157,7 @@ namespace LorveTix.Views
             {
                 IEnumerable<SOLVEREX_SLUData> query = slu_response.payload.Where(d => d.manufacturersAwpSerialNumber == null);
                 cbx_slu.ItemsSource = query.OrderBy(i => i.tpSluSerialNumber);
+                if (loaded && function != 9) ActivateSOLVEREX();
             }
             else ShowMessage(message_overlay.ERROR, "An error occurred while loading the types list. Please try again", this);
             
@@ -193,6 +194,7 @@ namespace LorveTix.Views
                         ret = "";
 
                     ShowLoadingSplash("Loading...");
+                    running = function;
                     main_worker.RunWorkerAsync();
                 }                
             }
@@ -211,10 +213,10 @@ namespace LorveTix.Views
                     AppController.debug_data.Add(new DebugData
                     {
                         Date = DateTime.Now,
-                        Message = "Function: " + function.ToString()
+                        Message = "Function: " + running.ToString()
                     });
 
-                switch (function)
+                switch (running)
                 {
                     case 0:
                         _response = AppController.SOLVEREX_Controller.CreateMachine(current_machine.manufacturersAwpSerialNumber,
@@ -259,7 +261,7 @@ namespace LorveTix.Views
                         
                 }
 
-                if (function == 9)
+                if (running == 9)
                 {
                     if (AppController.debug_mode)
                     {
@@ -308,7 +310,7 @@ namespace LorveTix.Views
 
             if (result == 1)
             {
-                switch (function)
+                switch (running)
                 {
                     case 0:
                         ShowMessage(message_overlay.SUCCESS, "");
@@ -337,6 +339,7 @@ namespace LorveTix.Views
                     case 4:
                     case 5:
                         ShowMessage(message_overlay.SUCCESS, "");
+                        current_machine.initialRegistrationAuthorisationState = running == 5 ? "notAuthorised" : "grantedAuthorisation";
                         SetView();
                         changed = true;
                         break;

@@ -83,7 +83,7 @@ namespace LorveTix.Views
         List<DGPrintClass.DGColumn> StaticColumns = new List<DGPrintClass.DGColumn>()
         {
             new DGPrintClass.DGColumn() { Position = 1, Width = 200, Header = "Machine", Path = "Name", Type = DGPrintClass.DGColumn.TYPE_STRING, IsLast = false, TotalColumn = false },
-            new DGPrintClass.DGColumn() { Position = 2, Width = 150, Header = "Serial", Path = "Serial", Type = DGPrintClass.DGColumn.TYPE_DATETIME, IsLast = false, TotalColumn = false },
+            new DGPrintClass.DGColumn() { Position = 2, Width = 150, Header = "Serial", Path = "Serial", Type = DGPrintClass.DGColumn.TYPE_STRING, IsLast = false, TotalColumn = false },
             new DGPrintClass.DGColumn() { Position = 3, Width = 100, Header = "Deposit Count", Path = "DepositCount", Type = DGPrintClass.DGColumn.TYPE_INT, IsLast = false, TotalColumn = true, CentreContent = true},
             new DGPrintClass.DGColumn() { Position = 4, Width = 90, Header = "Deposits", Path = "Deposits", Type = DGPrintClass.DGColumn.TYPE_MONEY, IsLast = false, TotalColumn = true },
             new DGPrintClass.DGColumn() { Position = 5, Width = 100, Header = "Withdraw Count", Path = "WithdrawalCount", Type = DGPrintClass.DGColumn.TYPE_INT, IsLast = false, TotalColumn = true, CentreContent = true },
@@ -244,7 +244,7 @@ namespace LorveTix.Views
                         //loop days
                         while (_d <= days)
                         {
-                            var _dd = _md.Where(a => a.timeStamp >= _from && a.timeStamp <= _to);
+                            var _dd = _md.Where(a => a.timeStamp >= _from && a.timeStamp < _to);
                             var _deposits = _dd.Where(b => b.transactionType.Equals("deposit"));
                             var _withdrawals = _dd.Where(b2 => b2.transactionType.Equals("withdrawal"));
 

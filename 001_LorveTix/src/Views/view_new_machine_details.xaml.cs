@@ -3,7 +3,8 @@
  * each operator action to the SOLVEREX controller on a background worker. Every button sets an
  * operation code in function and then calls ActivateSOLVEREX. ActivateSOLVEREX checks the session, runs
  * type_worker to load the SLU and retailer lists the first time, and runs main_worker for every
- * later request. main_worker_DoWork picks the call from function and reports 0 for an exception, 1
+ * later request. main_worker_DoWork picks the call from running, the code function held when
+ * main_worker started, and reports 0 for an exception, 1
  * for status code 0 and 2 otherwise. main_worker_RunWorkerCompleted writes the change into
  * current_machine and sets changed, while SetView redraws the panels and queues an SLU list
  * refresh.
@@ -53,11 +54,11 @@ namespace LorveTix.Views
             _response;
 
         /// <summary>
-        /// Operation code read by main_worker: 0 full update, 1 remove SLU, 2 connect SLU, 3 notes
+        /// Operation code for the next request: 0 full update, 1 remove SLU, 2 connect SLU, 3 notes
         /// update, 4 and 5 GBG requests, 9 SLU list refresh, 10 remove machine. It must be set
-        /// before ActivateSOLVEREX is called.
+        /// before ActivateSOLVEREX is called; running keeps the code of the request main_worker runs.
         /// </summary>
-        int function;
+        int function, running;
         /// <summary>
         /// Prices sent with operation 0; null when the price panel is hidden or the entered number
         /// is not above zero.
@@ -242,7 +243,7 @@ namespace LorveTix.Views
             HideLoadingSplash();
 
             // loaded is set only here, so if the retailer list fails, every later ActivateSOLVEREX call
-            // retries the list load instead of sending the chosen request.
+            // retries the list load first and sends the chosen request once the lists have loaded.
             if (_retailers != null && _retailers.statusCode == 0)
             {
                 cbx_retailer.ItemsSource = _retailers.payload;
@@ -260,6 +261,8 @@ namespace LorveTix.Views
                 // serial; the operation 9 refresh applies the same filter without sorting.
                 var sequ = slu_response.payload.Where(d => d.manufacturersAwpSerialNumber == null);
                 cbx_slu.ItemsSource = sequ.OrderBy(i => i.tpSluSerialNumber);
+                if (loaded && function != 9)
+                    ActivateSOLVEREX();
             }
             else
                 ShowMessage(Components.message_overlay.ERROR, "An error occurred while loading the types list. Please try again", this);
@@ -307,6 +310,7 @@ namespace LorveTix.Views
                             ret = "";
 
                         ShowLoadingSplash("Loading...");
+                        running = function;
                         main_worker.RunWorkerAsync();
                     }
                 }
@@ -326,13 +330,13 @@ namespace LorveTix.Views
             try
             {
                 if (AppController.debug_mode)
-                    AppController.debug_data.Add(new AppClasses.DebugData() { Date = DateTime.Now, Message = "Function: " + function.ToString() });
+                    AppController.debug_data.Add(new AppClasses.DebugData() { Date = DateTime.Now, Message = "Function: " + running.ToString() });
 
                 // Operations 0 and 3 both call CreateMachine, but only 0 sends the reference typed
                 // in the form and the prices, while 3 keeps the current reference. Any code not
                 // listed leaves _response null, so the status check below throws and the result is
                 // 0.
-                switch (function)
+                switch (running)
                 {
                     case 0:
                         _response = AppController.SOLVEREX_Controller.CreateMachine(
@@ -384,7 +388,7 @@ namespace LorveTix.Views
 
                 // Operation 9 is judged on the SLU list response; every other operation on
                 // _response.
-                if (function == 9)
+                if (running == 9)
                 {
                     if (AppController.debug_mode)
                     {
@@ -431,7 +435,7 @@ namespace LorveTix.Views
 
             if (res == 1)
             {
-                switch (function)
+                switch (running)
                 {
                     case 0:
                         ShowMessage(Components.message_overlay.SUCCESS, "");
@@ -469,11 +473,12 @@ namespace LorveTix.Views
                         SetView();
                         changed = true;
                         break;
-                    // gbgStatus is not updated here; SetView redraws from the status
-                    // current_machine already holds.
+                    // gbgStatus follows the authorisation state, so SetView redraws from the new
+                    // state.
                     case 4:
                     case 5:
                         ShowMessage(Components.message_overlay.SUCCESS, "");
+                        current_machine.initialRegistrationAuthorisationState = running == 5 ? "notAuthorised" : "grantedAuthorisation";
                         SetView();
                         changed = true;
                         break;

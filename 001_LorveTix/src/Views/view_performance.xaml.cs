@@ -328,7 +328,7 @@ namespace LorveTix.Views
                     
                     while (day <= days)
                     {
-                        var _data_list = data_response.payload.awpTransactions.Where(a => a.timeStamp >= _from && a.timeStamp <= _to);
+                        var _data_list = data_response.payload.awpTransactions.Where(a => a.timeStamp >= _from && a.timeStamp < _to);
                         var _deposits = _data_list.Where(b => b.transactionType.Equals("deposit"));
                         var _withdrawals = _data_list.Where(c => c.transactionType.Equals("withdrawal"));
 
@@ -684,7 +684,7 @@ namespace LorveTix.Views
             String last_date = "";
 
             //Filter the records for the two dates
-            var _data_list = data_response.payload.awpTransactions.Where(a => a.timeStamp >= ConvertToTimestamp(point_time.Date) && a.timeStamp <= ConvertToTimestamp(next_date.Date));
+            var _data_list = data_response.payload.awpTransactions.Where(a => a.timeStamp >= ConvertToTimestamp(point_time.Date) && a.timeStamp < ConvertToTimestamp(next_date.Date));
 
             if (_data_list.Count() > 0)
             {
@@ -942,6 +942,8 @@ namespace LorveTix.Views
                     lv_machines.SelectedItem = null;
                 }
             }
+            else if (machine_data != null)
+                machine_data.Clear();
 
 
             //Visualise the data
@@ -1060,7 +1062,7 @@ namespace LorveTix.Views
                 //Get the summary metrics
                 decimal avg_net = 0;
                 Int32 machines = 0;
-                if (machine_data != null)
+                if (machine_data != null && machine_data.Count > 0)
                 {
                     machines = machine_data.Count();
                     avg_net = Convert.ToDecimal(machine_data.Sum(i => i.NET) / machines);
