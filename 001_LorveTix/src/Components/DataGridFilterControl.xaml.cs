@@ -167,7 +167,8 @@ namespace LorveTix.Components
                 widthBinding.Mode = System.Windows.Data.BindingMode.OneWay;
                 widthBinding.Source = column;
 
-                ColumnDefinition cd = mainGrid.ColumnDefinitions[(column.DisplayIndex >= 0) ? column.DisplayIndex : iCount];
+                int position = (column.DisplayIndex >= 0) ? column.DisplayIndex : iCount;
+                ColumnDefinition cd = mainGrid.ColumnDefinitions[position];
                 cd.SetBinding(ColumnDefinition.WidthProperty, widthBinding);
 
                 if (column.GetType() != typeof(System.Windows.Controls.DataGridCheckBoxColumn))
@@ -192,7 +193,7 @@ namespace LorveTix.Components
 
                     border.Child = txt;
 
-                    Grid.SetColumn(border, (column.DisplayIndex >= 0) ? column.DisplayIndex : iCount);
+                    Grid.SetColumn(border, position);
                     Grid.SetColumnSpan(border, 1);
                     mainGrid.Children.Add(border);
 
@@ -209,7 +210,7 @@ namespace LorveTix.Components
                     ch.Style = (Style)FindResource("BlackCheckBox");
                     ch.Opacity = 0.7;
 
-                    Grid.SetColumn(ch, (column.DisplayIndex >= 0) ? column.DisplayIndex : iCount);
+                    Grid.SetColumn(ch, position);
                     Grid.SetColumnSpan(ch, 1);
                     mainGrid.Children.Add(ch);
 

@@ -124,7 +124,8 @@ namespace LorveTix.Components
                 Binding b = new Binding("ActualWidth");
                 b.Mode = BindingMode.OneWay;
                 b.Source = col;
-                ColumnDefinition c = this.mainGrid.ColumnDefinitions[col.DisplayIndex >= 0 ? col.DisplayIndex : colCount];
+                int position = col.DisplayIndex >= 0 ? col.DisplayIndex : colCount;
+                ColumnDefinition c = this.mainGrid.ColumnDefinitions[position];
                 c.SetBinding(ColumnDefinition.WidthProperty, b);
                 if (col.GetType() != typeof(DataGridCheckBoxColumn))
                 {
@@ -148,7 +149,7 @@ namespace LorveTix.Components
                     t.IsReadOnly = true;
                     t.TextAlignment = TextAlignment.Right;
                     t.Visibility = Visibility.Collapsed;
-                    Grid.SetColumn(t, col.DisplayIndex >= 0 ? col.DisplayIndex : colCount);
+                    Grid.SetColumn(t, position);
                     Grid.SetColumnSpan(t, 1);
                     this.mainGrid.Children.Add(t);
 
