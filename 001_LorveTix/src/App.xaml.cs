@@ -1,14 +1,9 @@
-#pragma warning disable 1591
-
 using System;
 using System.Windows;
 
 namespace LorveTix {
     
     
-    /// <summary>
-    /// App
-    /// </summary>
     public partial class App : System.Windows.Application {
     }
     public static class AppController
@@ -160,17 +155,11 @@ namespace LorveTix {
 }
 
 namespace LorveTix.Views {
-    /// <summary>
-    /// add_app_user
-    /// </summary>
-    public partial class add_app_user : LorveTix.AppClasses.OPage, System.Windows.Markup.IComponentConnector {
+    public partial class add_app_user : LorveTix.AppClasses.OPage {
         
         private view_app_users parent;
         private System.ComponentModel.BackgroundWorker main_worker;
         
-        /// <summary>
-        /// add_app_user
-        /// </summary>
         public add_app_user(view_app_users page) {
             this.InitializeComponent();
             parent = page;
@@ -321,10 +310,7 @@ namespace LorveTix.Views {
 namespace LorveTix {
     
     
-    /// <summary>
-    /// MainWindow
-    /// </summary>
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public partial class MainWindow : System.Windows.Window {
         
         public System.Collections.ObjectModel.ObservableCollection<MainWindow.menu_item> menu;
         private System.ComponentModel.BackgroundWorker download_worker;
@@ -332,9 +318,6 @@ namespace LorveTix {
         public MainWindow.menu_item debug_menu;
         public MainWindow.menu_item upgrade_menu;
 
-        /// <summary>
-        /// MainWindow
-        /// </summary>
         public MainWindow() {
             this.InitializeComponent();
             LorveTix.Functions.ThemeManager.ChangeTheme(LorveTix.Properties.Settings.Default.DarkMode);
@@ -391,7 +374,7 @@ namespace LorveTix {
                     this.menu.Add(upgrade_menu);
                 }
                 this.lv_menu.SelectedIndex = 0;
-                AppClasses.SoftwareUpdater.CheckForUpdate((UpdateCheck));
+                AppClasses.SoftwareUpdater.CheckForUpdate(UpdateCheck);
             }
         }
 
@@ -416,9 +399,9 @@ namespace LorveTix {
                 menu_item _selected = (menu_item)this.lv_menu.SelectedItem;
                 if (_selected.type != 13)
                 {
-                    foreach (menu_item items in menu)
+                    foreach (menu_item item in menu)
                     {
-                        items.selected = false;
+                        item.selected = false;
                     }
                 }
                 switch (_selected.type)
@@ -482,8 +465,7 @@ namespace LorveTix {
                     main_frame.Navigate(_selected.page);
                 else
                 {
-                    LorveTix.Views.view_new view = new LorveTix.Views.view_new();
-                    AppController.ShowDialog(view);
+                    AppController.ShowDialog(new LorveTix.Views.view_new());
                 }    
             }
 
@@ -501,12 +483,12 @@ namespace LorveTix {
             }
         }
 
-        private void Image_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void bdr_close_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             this.Close();
         }
 
-        private void Image_MouseDown_1(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void bdr_maximise_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (this.WindowState == System.Windows.WindowState.Maximized)
             {
@@ -545,7 +527,7 @@ namespace LorveTix {
             }
         }
 
-        private void Image_MouseDown_2(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void bdr_minimise_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
 
             this.WindowState = System.Windows.WindowState.Minimized;
@@ -567,8 +549,7 @@ namespace LorveTix {
 
         private void Download_worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            bool result = AppClasses.SoftwareUpdater.DownloadVersion();
-            e.Result = result;
+            e.Result = AppClasses.SoftwareUpdater.DownloadVersion();
 
         }
         public class menu_item : System.ComponentModel.INotifyPropertyChanged
@@ -608,4 +589,3 @@ namespace LorveTix {
     }
 }
 
-#pragma warning restore 1591
