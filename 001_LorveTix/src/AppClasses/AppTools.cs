@@ -18,9 +18,7 @@ namespace LorveTix.AppClasses
     {
         public static DateTime ConvertTimestampToDateGMTFromMilli(Int64 _millis)
         {
-            DateTime _date_time = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            _date_time = _date_time.AddMilliseconds(_millis);
-            return _date_time;
+            return new DateTime(1970, 1, 1, 0, 0, 0, 0).AddMilliseconds(_millis);
         }
 
         public static decimal CleanCurrency(decimal Number)

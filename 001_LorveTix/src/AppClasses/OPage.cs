@@ -228,7 +228,7 @@ namespace LorveTix.AppClasses
         private void CreateOverlays()
         {
 
-            Grid v_contents = (Grid)(Content);
+            Grid v_contents = (Grid)Content;
 
             //create the message_overlay//////////////////////////////////////////////////
 

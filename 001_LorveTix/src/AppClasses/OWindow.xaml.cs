@@ -17,12 +17,12 @@ namespace LorveTix.AppClasses
         double TitleHeight;
         double VerticalBorderWidth;
 
-        public OWindow(OPage VPG)
+        public OWindow(OPage page)
         {
             InitializeComponent();
-            TitleHeight = SystemParameters.WindowCaptionHeight + SystemParameters.ResizeFrameHorizontalBorderHeight * 2 + 0;
-            VerticalBorderWidth = SystemParameters.ResizeFrameVerticalBorderWidth * 2 + 0;
-            v_CurrentPage = VPG;
+            TitleHeight = SystemParameters.WindowCaptionHeight + SystemParameters.ResizeFrameHorizontalBorderHeight * 2;
+            VerticalBorderWidth = SystemParameters.ResizeFrameVerticalBorderWidth * 2;
+            v_CurrentPage = page;
             v_CurrentPage.v_ParentWindow = this;
             //Force window sizing 
             MainFrame.Navigate(v_CurrentPage);

@@ -12,18 +12,17 @@ namespace LorveTix.AppClasses
 
         public static void CheckForUpdate(UpdateCheckComplete handle)
         {
-            RunOnlineCheck v_new = new RunOnlineCheck(handle);
-            v_new.run();
+            new RunOnlineCheck(handle).run();
         }
 
         private class RunOnlineCheck
         {
-            UpdateCheckComplete mx_handler;
+            UpdateCheckComplete handler;
             bool _result;
 
             public RunOnlineCheck(UpdateCheckComplete handle)
             {
-                mx_handler = handle;
+                handler = handle;
                 _result = false;
             }
 
@@ -55,14 +54,14 @@ namespace LorveTix.AppClasses
 
             private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
             {
-                mx_handler(_result);
+                handler(_result);
             }
         }
         private static bool UpdateCheck()
         {
-            WELNEFENServerConnection v_vc = new WELNEFENServerConnection();
+            WELNEFENServerConnection connection = new WELNEFENServerConnection();
 
-            String result = v_vc.Transmit("GPTP,VERSION");
+            String result = connection.Transmit("GPTP,VERSION");
             if (result.ToUpper() != "FAIL" && result.ToUpper() != "NC")
             {
                 String version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
@@ -87,12 +86,12 @@ namespace LorveTix.AppClasses
         {
             try
             {
-                WELNEFENServerConnection v_vc = new WELNEFENServerConnection();
+                WELNEFENServerConnection connection = new WELNEFENServerConnection();
 
-                Byte[] v_file = v_vc.GetUpdate("GPTP,UPDATE");
-                if (!v_vc.download_error)
+                Byte[] update = connection.GetUpdate("GPTP,UPDATE");
+                if (!connection.download_error)
                 {
-                    File.WriteAllBytes(AppController.update_file, v_file);
+                    File.WriteAllBytes(AppController.update_file, update);
                     return true;
                 }
                 else

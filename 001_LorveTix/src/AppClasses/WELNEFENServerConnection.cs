@@ -14,7 +14,7 @@ namespace LorveTix.AppClasses
             TcpClient client = null;
             try
             {
-                byte[] String; //buffer in which the received memory will be stored.
+                byte[] response; //buffer in which the received memory will be stored.
                 System.Net.IPAddress IP = System.Net.Dns.GetHostEntry("activation.vendor.example").AddressList[0];
                 client = new TcpClient(IP.ToString(), 30200); //Attempts to connect to the target server at port on IP.
                 byte[] messageToSend = System.Text.Encoding.ASCII.GetBytes(message); //Packages the selected string into memory.
@@ -32,8 +32,8 @@ namespace LorveTix.AppClasses
                 //Receive the server's response
                 messageToSend = new byte[1024 * 4];
 
-                int int32 = ReadLength(sourceStream);
-                if (int32 < 0)
+                int length = ReadLength(sourceStream);
+                if (length < 0)
                 {
                     client.Close();
                     return "Fail";
@@ -45,8 +45,8 @@ namespace LorveTix.AppClasses
 
                 int data, total, bytesLeft;
                 total = 0;
-                bytesLeft = int32;
-                while (total < int32)
+                bytesLeft = length;
+                while (total < length)
                 {
                     data = sourceStream.ReadByte();
                     if (data < 0)
@@ -57,31 +57,29 @@ namespace LorveTix.AppClasses
                     total++;
                 }
 
-                if (total < int32)
+                if (total < length)
                 {
                     client.Close();
                     return "Fail";
                 }
 
-                String = received.ToArray();
+                response = received.ToArray();
 
                 DateTime end = System.DateTime.Now;
                 TimeSpan runTime = end - start;
                 string time_msg = string.Empty;
-                returnedResult = System.Text.Encoding.ASCII.GetString(String, 0, String.Length);
+                returnedResult = System.Text.Encoding.ASCII.GetString(response, 0, response.Length);
                 client.Close(); //Closes the connection due to lack of further need.
 
                 return returnedResult;
             }
             catch (ArgumentNullException)
             {
-                string error = "Fail";
-                return error;
+                return "Fail";
             }
             catch (SocketException)
             { //Handles socket error.
-                string error = "Fail"; //Ignore error and return unsuccessful result.
-                return error;
+                return "Fail"; //Ignore error and return unsuccessful result.
             }
             finally
             {
@@ -136,8 +134,8 @@ namespace LorveTix.AppClasses
                 //Receive the server's response
                 messageToSend = new byte[1024*4];
 
-                int int32 = ReadLength(sourceStream);
-                if (int32 < 0)
+                int length = ReadLength(sourceStream);
+                if (length < 0)
                 {
                     client.Close();
                     To_Return = new byte[1];
@@ -145,13 +143,13 @@ namespace LorveTix.AppClasses
                     download_error = true;
                     return To_Return;
                 }
-                part_amount = int32 / 10;
+                part_amount = length / 10;
                 MemoryStream received = new MemoryStream();
 
                 int data, total, bytesLeft;
                 total = 0;
-                bytesLeft = int32;
-                while (total < int32)
+                bytesLeft = length;
+                while (total < length)
                 {
                     data = sourceStream.ReadByte();
                     if (data < 0)
@@ -168,7 +166,7 @@ namespace LorveTix.AppClasses
 
                 client.Close(); //Closes the connection due to lack of further need.
 
-                if (total < int32)
+                if (total < length)
                 {
                     To_Return = new byte[1];
                     To_Return[0] = 0;
