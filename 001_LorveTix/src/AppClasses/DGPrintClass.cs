@@ -104,7 +104,7 @@ namespace LorveTix.AppClasses
             public double ColumnSizePercentage { get; set; }//this value is used when deciding on what size to make the column 
             //based on the users screen resolution
 
-            private void GetStyle(int index, DataGridTextColumn c)
+            private void ApplyStyle(int index, DataGridTextColumn c)
             {
                 if (IsInpageStyle) CentreHeaderStyle = (Style)Application.Current.FindResource("ColumnHeaderStyle3Centre");
 
@@ -123,7 +123,7 @@ namespace LorveTix.AppClasses
                 }
                 else if (IsCollection)
                 {
-                    if (Type == 7 || Type == 13)
+                    if (Type == TYPE_MONEY || Type == TYPE_NULLMONEY)
                     {
                         c.ElementStyle = CollectionRightStyle;
                     }
@@ -131,7 +131,7 @@ namespace LorveTix.AppClasses
                 }
                 else
                 {
-                    if (Type == 7 || Type == 13)
+                    if (Type == TYPE_MONEY || Type == TYPE_NULLMONEY)
                     {
                         c.ElementStyle = RightStyle;
                     }
@@ -150,7 +150,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col1);
+                        ApplyStyle(index, col1);
                         return col1;
                     case 2: //decimal/Double
                         var col2 = new DataGridTextColumn
@@ -160,7 +160,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col2);
+                        ApplyStyle(index, col2);
                         return col2;
                     case 3: ////Dates
                         var col3 = new DataGridTextColumn
@@ -170,7 +170,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col3);
+                        ApplyStyle(index, col3);
                         return col3;
                     case 4: //DateTime
                         var col4 = new DataGridTextColumn
@@ -180,7 +180,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col4);
+                        ApplyStyle(index, col4);
                         return col4;
                     case 5: //TimeSpan
                         var col5 = new DataGridTextColumn
@@ -190,7 +190,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col5);
+                        ApplyStyle(index, col5);
                         return col5;
                     case 6: //CheckBox
                         return new DataGridCheckBoxColumn
@@ -220,7 +220,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col7);
+                        ApplyStyle(index, col7);
                         return col7;
                     case 8: //Time
                         var col8 = new DataGridTextColumn
@@ -230,7 +230,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col8);
+                        ApplyStyle(index, col8);
                         return col8;
                     case 9: //Combo
                         return new DataGridComboBoxColumn
@@ -260,7 +260,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col11);
+                        ApplyStyle(index, col11);
                         return col11;
                     case 12: //NULLABLE Decimal
                         var col12 = new DataGridTextColumn
@@ -270,7 +270,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col12);
+                        ApplyStyle(index, col12);
                         return col12;
                     case 13: //Money(NaNable double) is displayed with two decimal places right aligned
                         var col13 = new DataGridTextColumn
@@ -286,7 +286,7 @@ namespace LorveTix.AppClasses
                             Width = Width,
                             HeaderStyle = CentreHeaderStyle
                         };
-                        GetStyle(index, col13);
+                        ApplyStyle(index, col13);
                         return col13;
                     case 14: //decimal with 3 decimal places
                         var col14 = new DataGridTextColumn
@@ -296,7 +296,7 @@ namespace LorveTix.AppClasses
                             MinWidth = 5,
                             Width = Width
                         };
-                        GetStyle(index, col14);
+                        ApplyStyle(index, col14);
                         return col14;
                     default: //String
                         var col0 = new DataGridTextColumn
@@ -309,7 +309,7 @@ namespace LorveTix.AppClasses
 
                         if (IsCollection)
                         {
-                            GetStyle(index, col0);
+                            ApplyStyle(index, col0);
                         }
                         else if (index == 0)
                         {
@@ -387,8 +387,8 @@ namespace LorveTix.AppClasses
                     decimal[] Total = new decimal[Columns.Count];
                     foreach (var d in grp.Data)
                     {
-                        string rep = "";
-                        Type repType = d.GetType();
+                        string line = "";
+                        Type rowType = d.GetType();
                         int ColIndex = 0;
 
                         foreach (DGColumn c in Columns)
@@ -398,44 +398,44 @@ namespace LorveTix.AppClasses
                             //if path contains a point then it is pathing is SomeClass.ChildClass.PropertyName
                             if (c.Path.Contains('.'))
                             {
-                                pinfo = repType.GetProperty(c.Path);
+                                pinfo = rowType.GetProperty(c.Path);
                                 val = getValue(d, c.Path.Split('.'), 0);
                             }
                             //if an expando object then use its dictionary
-                            else if (repType == typeof(ExpandoObject))
+                            else if (rowType == typeof(ExpandoObject))
                             {
                                 //Expandoobject implements an IDictionary of its key/value pairs
                                 //so lets use that to access the value we need based on path
-                                IDictionary<string, object> anon = (ExpandoObject)d;
-                                anon.TryGetValue(c.Path, out val);
+                                IDictionary<string, object> expandoValues = (ExpandoObject)d;
+                                expandoValues.TryGetValue(c.Path, out val);
                             }
                             else
                             {
-                                pinfo = repType.GetProperty(c.Path);
+                                pinfo = rowType.GetProperty(c.Path);
                                 val = pinfo.GetValue(d, null);
                             }
 
                             switch (c.Type)
                             {
                                 case 0://string
-                                    rep += "\"" + Convert.ToString(val).Replace("\r\n", " ") + "\"";//dont want carriage returns appearing in our csv
+                                    line += "\"" + Convert.ToString(val).Replace("\r\n", " ") + "\"";//dont want carriage returns appearing in our csv
                                     break;
                                 case 1://int
-                                    rep += val.ToString();
+                                    line += val.ToString();
                                     if (c.TotalColumn) Total[ColIndex] += (int)val;
                                     break;
                                 case 2://decimal
-                                    rep += string.Format("{0:N2}", val).Replace(",", "");
+                                    line += string.Format("{0:N2}", val).Replace(",", "");
                                     if (c.TotalColumn) Total[ColIndex] += (decimal)val;
                                     break;
                                 case 3://date
-                                    rep += string.Format("{0:dd/MM/yyyy}", val);
+                                    line += string.Format("{0:dd/MM/yyyy}", val);
                                     break;
                                 case 4://datetime
-                                    rep += string.Format("{0:dd/MM/yyyy HH:mm}", val);
+                                    line += string.Format("{0:dd/MM/yyyy HH:mm}", val);
                                     break;
                                 case 5://timespan
-                                    rep += string.Format("{0:d':'hh':'mm}", val);
+                                    line += string.Format("{0:d':'hh':'mm}", val);
                                     break;
                                 case 6://bool
                                     int b = 0;
@@ -445,58 +445,58 @@ namespace LorveTix.AppClasses
                                     }
                                     catch { }
 
-                                    rep += b == 1 ? "Yes" : "No";
+                                    line += b == 1 ? "Yes" : "No";
                                     break;
                                 case 7://money
-                                    rep += string.Format("{0:N2}", val).Replace(",", "");
+                                    line += string.Format("{0:N2}", val).Replace(",", "");
                                     if (c.TotalColumn) Total[ColIndex] += Convert.ToDecimal(val);
                                     break;
                                 case 8://time
-                                    rep += c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val);
+                                    line += c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val);
                                     break;
                                 case 9://combo
-                                    rep += getComboValue((int)val, c.ComboSource);
+                                    line += getComboValue((int)val, c.ComboSource);
                                     break;
                                 case 11://Nullable int
                                     if (val != null)
                                     {
-                                        rep += val.ToString();
+                                        line += val.ToString();
                                         if (c.TotalColumn) Total[ColIndex] += (int)val;
                                     }
                                     else
-                                        rep += "";
+                                        line += "";
                                     break;
                                 case 12://Nullable decimal
                                     if (val != null)
                                     {
-                                        rep += string.Format("{0:N2}", val).Replace(",", "");
+                                        line += string.Format("{0:N2}", val).Replace(",", "");
                                         if (c.TotalColumn) Total[ColIndex] += (decimal)val;
                                     }
                                     else
-                                        rep += "";
+                                        line += "";
                                     break;
                                 case 13://Money(NaNable double) is displayed with two decimal places right aligned
                                     if (val != null)
                                     {
-                                        rep += string.Format("{0:N2}", val).Replace(",", "");
+                                        line += string.Format("{0:N2}", val).Replace(",", "");
                                         if (c.TotalColumn) Total[ColIndex] += (decimal)val;
                                     }
                                     else
-                                        rep += "";
+                                        line += "";
                                     break;
                                 case 14://decimal 3dp
-                                    rep += string.Format("{0:N3}", val).Replace(",", "");
+                                    line += string.Format("{0:N3}", val).Replace(",", "");
                                     if (c.TotalColumn) Total[ColIndex] += (decimal)val;
                                     break;
                             }
                             //only add seperator if not the last column
                             if (!c.IsLast)
                             {
-                                rep += Delimiter;
+                                line += Delimiter;
                             }
                             ColIndex++;
                         }
-                        reportCSV.WriteLine(rep);
+                        reportCSV.WriteLine(line);
                     }
 
                     if (ShowGroupTotals)
@@ -585,7 +585,7 @@ namespace LorveTix.AppClasses
                     decimal[] Total = new decimal[Columns.Count];
                     foreach (var d in grp.Data)
                     {
-                        Type repType = d.GetType();
+                        Type rowType = d.GetType();
                         ColIndex = 0;
 
                         while (ColIndex < ColCount)
@@ -597,20 +597,20 @@ namespace LorveTix.AppClasses
                             //if path contains a point then it is pathing is SomeClass.ChildClass.PropertyName
                             if (col.Path.Contains('.'))
                             {
-                                pinfo = repType.GetProperty(col.Path);
+                                pinfo = rowType.GetProperty(col.Path);
                                 val = getValue(d, col.Path.Split('.'), 0);
                             }
                             //if an expando object then use its dictionary
-                            else if (repType == typeof(ExpandoObject))
+                            else if (rowType == typeof(ExpandoObject))
                             {
                                 //Expandoobject implements an IDictionary of its key/value pairs
                                 //so lets use that to access the value we need based on path
-                                IDictionary<string, object> anon = (ExpandoObject)d;
-                                anon.TryGetValue(col.Path, out val);
+                                IDictionary<string, object> expandoValues = (ExpandoObject)d;
+                                expandoValues.TryGetValue(col.Path, out val);
                             }
                             else
                             {
-                                pinfo = repType.GetProperty(col.Path);
+                                pinfo = rowType.GetProperty(col.Path);
                                 val = pinfo.GetValue(d, null);
                             }
 
@@ -728,9 +728,7 @@ namespace LorveTix.AppClasses
 
 
                 //Set Column Autowidths and a filter on the headers
-                int x = 0;
-
-                for (x = 1; x <= Columns.Count; x++)
+                for (int x = 1; x <= Columns.Count; x++)
                 {
                     ws.Column(x).AdjustToContents();
                 }
@@ -820,11 +818,11 @@ namespace LorveTix.AppClasses
                 TableRow headerRow = new TableRow();
                 foreach (DGColumn d in Columns)
                 {
-                    Paragraph HeaderCell = new Paragraph(new Run(d.Header));
-                    HeaderCell.FontSize = (FontSize) * d.PrintFontScale;
-                    TableCell cell = new TableCell(HeaderCell);
+                    Paragraph headerParagraph = new Paragraph(new Run(d.Header));
+                    headerParagraph.FontSize = (FontSize) * d.PrintFontScale;
+                    TableCell cell = new TableCell(headerParagraph);
                     cell.BorderThickness = new Thickness(0, 0, 0, 1);
-                    if (d.Type == 7)
+                    if (d.Type == DGColumn.TYPE_MONEY)
                         cell.TextAlignment = TextAlignment.Center;
                     else
                         cell.TextAlignment = d.CentreContent ? TextAlignment.Center : TextAlignment.Left;
@@ -848,14 +846,14 @@ namespace LorveTix.AppClasses
 
                 if (grp.GroupResults == true && grp.Data.Count > 0)
                 {
-                    object[] _grpData = grp.Data.ToArray();
-                    Type repType_ = _grpData[0].GetType();
+                    object[] groupData = grp.Data.ToArray();
+                    Type rowType = groupData[0].GetType();
                     //Look up the property of the first group filter column
-                    PropertyInfo pinfo_gf1c = repType_.GetProperty(Columns[grp.GroupFilter1Column].Path);
+                    PropertyInfo pinfo_gf1c = rowType.GetProperty(Columns[grp.GroupFilter1Column].Path);
                     //Get distinct group filter1 values. We can then divide up the values base on the filter Columns
                     List<string> gf1values = new List<string>();
 
-                    foreach (object o in _grpData)
+                    foreach (object o in groupData)
                     {
                         object gf1value = pinfo_gf1c.GetValue(o, null);
                         string gf1valueString = gf1value.ToString();
@@ -866,11 +864,11 @@ namespace LorveTix.AppClasses
                     {
                         decimal[] groupTotal = new decimal[Columns.Count];
                         //write gf1 string value followed by the header row.
-                        var grpHeaderrParagraph = new Paragraph(new Run(gf1));
-                        grpHeaderrParagraph.FontWeight = FontWeights.Bold;
-                        grpHeaderrParagraph.FontSize = FontSize * Columns[0].PrintScale;
+                        var paragraph = new Paragraph(new Run(gf1));
+                        paragraph.FontWeight = FontWeights.Bold;
+                        paragraph.FontSize = FontSize * Columns[0].PrintScale;
                         TableRow gf1RowTableRow = new TableRow();
-                        TableCell gf1RowTableCell = new TableCell(grpHeaderrParagraph);
+                        TableCell gf1RowTableCell = new TableCell(paragraph);
                         gf1RowTableCell.ColumnSpan = ColCount;
                         gf1RowTableRow.Cells.Add(gf1RowTableCell);
                         table.RowGroups[0].Rows.Add(gf1RowTableRow);
@@ -879,7 +877,7 @@ namespace LorveTix.AppClasses
                         if (grp.GroupFilter2Column > 0)
                         {
                             List<object> grpDataGF1 = new List<object>();
-                            foreach (object o in _grpData)
+                            foreach (object o in groupData)
                             {
                                 object gf1value = pinfo_gf1c.GetValue(o, null);
                                 string gf1valueString = gf1value.ToString();
@@ -888,9 +886,9 @@ namespace LorveTix.AppClasses
                                     grpDataGF1.Add(o);
                                 }
                             }
-                            PropertyInfo pinfo_gf2c = repType_.GetProperty(Columns[grp.GroupFilter2Column].Path);
+                            PropertyInfo pinfo_gf2c = rowType.GetProperty(Columns[grp.GroupFilter2Column].Path);
                             List<string> gf2values = new List<string>();
-                            foreach (object o in _grpData)
+                            foreach (object o in groupData)
                             {
                                 object gf2value = pinfo_gf2c.GetValue(o, null);
                                 string gf2valueString = gf2value.ToString();
@@ -904,11 +902,11 @@ namespace LorveTix.AppClasses
                                 decimal[] groupGF2Total = new decimal[Columns.Count];
 
                                 //write gf2 string value followed by the header row.
-                                grpHeaderrParagraph = new Paragraph(new Run(gf2));
-                                grpHeaderrParagraph.FontWeight = FontWeights.Bold;
-                                grpHeaderrParagraph.FontSize = FontSize * Columns[0].PrintScale;
+                                paragraph = new Paragraph(new Run(gf2));
+                                paragraph.FontWeight = FontWeights.Bold;
+                                paragraph.FontSize = FontSize * Columns[0].PrintScale;
                                 TableRow gf2RowTableRow = new TableRow();
-                                TableCell gf2RowTableCell = new TableCell(grpHeaderrParagraph);
+                                TableCell gf2RowTableCell = new TableCell(paragraph);
                                 gf2RowTableCell.ColumnSpan = ColCount;
                                 gf2RowTableRow.Cells.Add(gf2RowTableCell);
 
@@ -931,20 +929,20 @@ namespace LorveTix.AppClasses
                                         while (j < ColCount)
                                         {
                                             DGColumn c = Columns[j];
-                                            PropertyInfo pinfo = repType_.GetProperty(c.Path);
+                                            PropertyInfo pinfo = rowType.GetProperty(c.Path);
                                             object val = pinfo.GetValue(o, null);
                                             switch (c.Type)
                                             {
                                                 case 0://string
-                                                    grpHeaderrParagraph = new Paragraph(new Run(Convert.ToString(val)));
-                                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                    paragraph = new Paragraph(new Run(Convert.ToString(val)));
+                                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                    trow.Cells.Add(new TableCell(paragraph)
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                     break;
                                                 case 1://int
-                                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
-                                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                    paragraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
+                                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                    trow.Cells.Add(new TableCell(paragraph)
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                     if (c.TotalColumn)
                                                     {
@@ -954,9 +952,9 @@ namespace LorveTix.AppClasses
                                                     }
                                                     break;
                                                 case 2://decimal
-                                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                    TableCell cell = new TableCell(grpHeaderrParagraph);
+                                                    paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                    TableCell cell = new TableCell(paragraph);
                                                     cell.TextAlignment = TextAlignment.Right;
                                                     trow.Cells.Add(cell);
                                                     if (c.TotalColumn)
@@ -967,21 +965,21 @@ namespace LorveTix.AppClasses
                                                     }
                                                     break;
                                                 case 3://date
-                                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy}", val)));
-                                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                    paragraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy}", val)));
+                                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                    trow.Cells.Add(new TableCell(paragraph)
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                     break;
                                                 case 4://datetime
-                                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy HH:mm}", val)));
-                                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                    paragraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy HH:mm}", val)));
+                                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                    trow.Cells.Add(new TableCell(paragraph)
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                     break;
                                                 case 5://timespan
-                                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
-                                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                    paragraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
+                                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                    trow.Cells.Add(new TableCell(paragraph)
                                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                     break;
                                             }
@@ -1003,10 +1001,10 @@ namespace LorveTix.AppClasses
                                         DGColumn c = Columns[j];
                                         if (c.TotalColumn)
                                         {
-                                            grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", groupGF2Total[j])));
-                                            grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                            TableCell tcell = new TableCell(grpHeaderrParagraph);
-                                            if (c.Type == 2) tcell.TextAlignment = TextAlignment.Right;
+                                            paragraph = new Paragraph(new Run(string.Format("{0:N2}", groupGF2Total[j])));
+                                            paragraph.FontSize = FontSize * c.PrintFontScale;
+                                            TableCell tcell = new TableCell(paragraph);
+                                            if (c.Type == DGColumn.TYPE_DECIMAL) tcell.TextAlignment = TextAlignment.Right;
                                             trow.Cells.Add(tcell);
                                         }
                                         else
@@ -1024,7 +1022,7 @@ namespace LorveTix.AppClasses
                         else
                         {
                             //We now have the first groupfilter group and can loop thought the fullresults and write them to the table based on this value
-                            foreach (object o in _grpData)
+                            foreach (object o in groupData)
                             {
                                 object gf1value = pinfo_gf1c.GetValue(o, null);
                                 string gf1valueString = gf1value.ToString();
@@ -1037,20 +1035,20 @@ namespace LorveTix.AppClasses
                                     while (j < ColCount)
                                     {
                                         DGColumn c = Columns[j];
-                                        PropertyInfo pinfo = repType_.GetProperty(c.Path);
+                                        PropertyInfo pinfo = rowType.GetProperty(c.Path);
                                         object val = pinfo.GetValue(o, null);
                                         switch (c.Type)
                                         {
                                             case 0://string
-                                                grpHeaderrParagraph = new Paragraph(new Run(Convert.ToString(val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(Convert.ToString(val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 break;
                                             case 1://int
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 if (c.TotalColumn)
                                                 {
@@ -1059,9 +1057,9 @@ namespace LorveTix.AppClasses
                                                 }
                                                 break;
                                             case 2://decimal
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                TableCell cell = new TableCell(grpHeaderrParagraph);
+                                                paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                TableCell cell = new TableCell(paragraph);
                                                 cell.TextAlignment = TextAlignment.Right;
                                                 cell.Padding = new System.Windows.Thickness(0, 0, 5, 0);
                                                 trow.Cells.Add(cell);
@@ -1072,21 +1070,21 @@ namespace LorveTix.AppClasses
                                                 }
                                                 break;
                                             case 3://date
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 break;
                                             case 4://datetime
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy HH:mm}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy HH:mm}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 break;
                                             case 5://timespan
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 break;
 
@@ -1099,15 +1097,15 @@ namespace LorveTix.AppClasses
                                                 catch
                                                 {
                                                 }
-                                                grpHeaderrParagraph = new Paragraph(new Run(nag == 1 ? "Yes" : "No"));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                grpHeaderrParagraph.TextAlignment = TextAlignment.Center;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph));
+                                                paragraph = new Paragraph(new Run(nag == 1 ? "Yes" : "No"));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                paragraph.TextAlignment = TextAlignment.Center;
+                                                trow.Cells.Add(new TableCell(paragraph));
                                                 break;
                                             case 7://Money(decimal) is displayed with two decimal places right aligned
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph) { TextAlignment = TextAlignment.Right });
+                                                paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph) { TextAlignment = TextAlignment.Right });
 
                                                 if (c.TotalColumn)
                                                 {
@@ -1116,24 +1114,24 @@ namespace LorveTix.AppClasses
                                                 }
                                                 break;
                                             case 8://Time
-                                                grpHeaderrParagraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 break;
                                             case 9://combo
-                                                grpHeaderrParagraph = new Paragraph(new Run(getComboValue((int)val, c.ComboSource)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(getComboValue((int)val, c.ComboSource)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 break;
                                             case 10://status
                                                 trow.Cells.Add(new TableCell() { Background = StatusDefinition.GetBrush((int)val) });
                                                 break;
                                             case 11://Nullable int
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 if (c.TotalColumn && val != null)
                                                 {
@@ -1142,9 +1140,9 @@ namespace LorveTix.AppClasses
                                                 }
                                                 break;
                                             case 12://Nullable Double
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                                paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph)
                                                 { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                                 if (c.TotalColumn && val != null)
                                                 {
@@ -1153,9 +1151,9 @@ namespace LorveTix.AppClasses
                                                 }
                                                 break;
                                             case 13://Money(NaN doubles) is displayed with two decimal places right aligned
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                trow.Cells.Add(new TableCell(grpHeaderrParagraph) { TextAlignment = TextAlignment.Right });
+                                                paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                trow.Cells.Add(new TableCell(paragraph) { TextAlignment = TextAlignment.Right });
 
                                                 if (c.TotalColumn && val != null)
                                                 {
@@ -1164,9 +1162,9 @@ namespace LorveTix.AppClasses
                                                 }
                                                 break;
                                             case 14://decimal 3dp
-                                                grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N3}", val)));
-                                                grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                                TableCell cell3dp = new TableCell(grpHeaderrParagraph);
+                                                paragraph = new Paragraph(new Run(string.Format("{0:N3}", val)));
+                                                paragraph.FontSize = FontSize * c.PrintFontScale;
+                                                TableCell cell3dp = new TableCell(paragraph);
                                                 cell3dp.TextAlignment = TextAlignment.Right;
                                                 cell3dp.Padding = new System.Windows.Thickness(0, 0, 5, 0);
                                                 trow.Cells.Add(cell3dp);
@@ -1194,11 +1192,11 @@ namespace LorveTix.AppClasses
                                 DGColumn c = Columns[j];
                                 if (c.TotalColumn)
                                 {
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", groupTotal[j]).Replace(",", "")));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    TableCell tcell = new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N2}", groupTotal[j]).Replace(",", "")));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    TableCell tcell = new TableCell(paragraph)
                                     { Padding = new Thickness(2) };
-                                    if (c.Type == 2 || c.Type == 7) tcell.TextAlignment = TextAlignment.Right;
+                                    if (c.Type == DGColumn.TYPE_DECIMAL || c.Type == DGColumn.TYPE_MONEY) tcell.TextAlignment = TextAlignment.Right;
 
                                     trow.Cells.Add(tcell);
                                 }
@@ -1226,31 +1224,31 @@ namespace LorveTix.AppClasses
                 else
                 {
                     //we have no filter groups so just plot all the results
-                    IList<object> _grpData = grp.Data;
+                    IList<object> groupData = grp.Data;
 
-                    foreach (object o in _grpData)
+                    foreach (object o in groupData)
                     {
-                        Type repType = o.GetType();
+                        Type rowType = o.GetType();
                         int j = 0;
                         TableRow trow = new TableRow();
                         while (j < ColCount)
                         {
                             DGColumn c = Columns[j];
-                            PropertyInfo pinfo = repType.GetProperty(c.Path);
+                            PropertyInfo pinfo = rowType.GetProperty(c.Path);
                             //if path contains a point then it is pathing is SomeClass.ChildClass.PropertyName
                             object val;
-                            Paragraph grpHeaderrParagraph;
+                            Paragraph paragraph;
                             if (c.Path.Contains("."))
                             {
                                 val = getValue(o, c.Path.Split('.'), 0);
                             }
                             //if an expando object then use its dictionary
-                            else if (repType == typeof(ExpandoObject))
+                            else if (rowType == typeof(ExpandoObject))
                             {
                                 //ExpandoObject implements an IDictionary of its key/value pairs
                                 //so lets use that to access the value we need based on path
-                                IDictionary<string, object> anon = (ExpandoObject)o;
-                                anon.TryGetValue(c.Path, out val);
+                                IDictionary<string, object> expandoValues = (ExpandoObject)o;
+                                expandoValues.TryGetValue(c.Path, out val);
                             }
                             else
                             {
@@ -1263,15 +1261,15 @@ namespace LorveTix.AppClasses
                             switch (c.Type)
                             {
                                 case 0://string
-                                    grpHeaderrParagraph = new Paragraph(new Run(val.ToString()));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(val.ToString()));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     break;
                                 case 1://int
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     if (c.TotalColumn)
                                     {
@@ -1279,9 +1277,9 @@ namespace LorveTix.AppClasses
                                     }
                                     break;
                                 case 2://decimal
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    TableCell cell = new TableCell(grpHeaderrParagraph);
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    TableCell cell = new TableCell(paragraph);
                                     cell.TextAlignment = TextAlignment.Right;
                                     trow.Cells.Add(cell);
                                     if (c.TotalColumn)
@@ -1290,21 +1288,21 @@ namespace LorveTix.AppClasses
                                     }
                                     break;
                                 case 3://date
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     break;
                                 case 4://datetime
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy HH:mm}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:dd/MM/yyyy HH:mm}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     break;
                                 case 5://timespan
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:d':'hh':'mm}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     break;
                                 case 6://Nagged Check
@@ -1316,16 +1314,16 @@ namespace LorveTix.AppClasses
                                     catch
                                     {
                                     }
-                                    grpHeaderrParagraph = new Paragraph(new Run(nag == 1 ? "Yes" : "No"));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    grpHeaderrParagraph.TextAlignment = TextAlignment.Center;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(nag == 1 ? "Yes" : "No"));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    paragraph.TextAlignment = TextAlignment.Center;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     break;
                                 case 7://Money(decimal) is displayed with two decimal places right aligned
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val).Replace(",", "")));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N2}", val).Replace(",", "")));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = TextAlignment.Right, Padding = new Thickness(0, 0, 5, 0) });
 
                                     if (c.TotalColumn)
@@ -1334,25 +1332,25 @@ namespace LorveTix.AppClasses
                                     }
                                     break;
                                 case 8://Time
-                                    grpHeaderrParagraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
+                                    paragraph = new Paragraph(new Run(c.ContentFormat.Length > 0 ? string.Format("{0:" + c.ContentFormat + "}", val) : string.Format("{0:HH:mm:ss}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
 
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     break;
                                 case 9://combo
-                                    grpHeaderrParagraph = new Paragraph(new Run(getComboValue((int)val, c.ComboSource)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(getComboValue((int)val, c.ComboSource)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     break;
                                 case 10://status
                                     trow.Cells.Add(new TableCell() { Background = StatusDefinition.GetBrush((int)val) });
                                     break;
                                 case 11://Nullable int
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N0}", val).Replace(",", "")));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     if (c.TotalColumn && !Equals(val, ""))
                                     {
@@ -1360,9 +1358,9 @@ namespace LorveTix.AppClasses
                                     }
                                     break;
                                 case 12://Nullable decimal
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left });
                                     if (c.TotalColumn && !Equals(val, ""))
                                     {
@@ -1370,9 +1368,9 @@ namespace LorveTix.AppClasses
                                     }
                                     break;
                                 case 13://Money(NaN doubles) is displayed with two decimal places right aligned
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    trow.Cells.Add(new TableCell(grpHeaderrParagraph)
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N2}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    trow.Cells.Add(new TableCell(paragraph)
                                     { TextAlignment = TextAlignment.Right });
 
                                     if (c.TotalColumn && !Equals(val, ""))
@@ -1381,9 +1379,9 @@ namespace LorveTix.AppClasses
                                     }
                                     break;
                                 case 14://decimal 3dp
-                                    grpHeaderrParagraph = new Paragraph(new Run(string.Format("{0:N3}", val)));
-                                    grpHeaderrParagraph.FontSize = FontSize * c.PrintFontScale;
-                                    TableCell cell3dp = new TableCell(grpHeaderrParagraph);
+                                    paragraph = new Paragraph(new Run(string.Format("{0:N3}", val)));
+                                    paragraph.FontSize = FontSize * c.PrintFontScale;
+                                    TableCell cell3dp = new TableCell(paragraph);
                                     cell3dp.TextAlignment = TextAlignment.Right;
                                     trow.Cells.Add(cell3dp);
                                     if (c.TotalColumn)
@@ -1398,7 +1396,7 @@ namespace LorveTix.AppClasses
                         table.RowGroups[0].Rows.Add(trow);
 
                     }
-                    _grpData = null;
+                    groupData = null;
                 }
                 //Footer Row
                 if (ShowGroupTotals)
@@ -1414,7 +1412,7 @@ namespace LorveTix.AppClasses
                             grpTotalParagraph.FontSize = FontSize * c.PrintFontScale;
                             TableCell tcell = new TableCell(grpTotalParagraph)
                             { Padding = new Thickness(2, 2, 5, 2) };
-                            if (c.Type == 2 || c.Type == 7) tcell.TextAlignment = TextAlignment.Right;
+                            if (c.Type == DGColumn.TYPE_DECIMAL || c.Type == DGColumn.TYPE_MONEY) tcell.TextAlignment = TextAlignment.Right;
                             else tcell.TextAlignment = c.CentreContent ? TextAlignment.Center : TextAlignment.Left;
                             if (!UseColours)
                             {
@@ -1462,8 +1460,7 @@ namespace LorveTix.AppClasses
                 + "body{font-family:calibri;}"
                 + "</style>";
 
-            SolidColorBrush BackBrush = new SolidColorBrush();
-            BackBrush = (SolidColorBrush)Application.Current.FindResource("ControlBackBrush");
+            SolidColorBrush BackBrush = (SolidColorBrush)Application.Current.FindResource("ControlBackBrush");
 
             CalculatePageColumnSizes(IsLandscape);
             report += "<H2>" + System.Net.WebUtility.HtmlEncode(Title) + "</H2>\r\n";
@@ -1497,14 +1494,14 @@ namespace LorveTix.AppClasses
 
                 if (grp.GroupResults == true && grp.Data.Count > 0)
                 {
-                    object[] _grpData = grp.Data.ToArray();
-                    Type repType_ = _grpData[0].GetType();
+                    object[] groupData = grp.Data.ToArray();
+                    Type rowType = groupData[0].GetType();
                     //Look up the property of the first group filter column
-                    PropertyInfo pinfo_gf1c = repType_.GetProperty(Columns[grp.GroupFilter1Column].Path);
+                    PropertyInfo pinfo_gf1c = rowType.GetProperty(Columns[grp.GroupFilter1Column].Path);
                     //Get distinct group filter1 values. We can then divide up the values base on the filter Columns
                     List<string> gf1values = new List<string>();
 
-                    foreach (object o in _grpData)
+                    foreach (object o in groupData)
                     {
                         object gf1value = pinfo_gf1c.GetValue(o, null);
                         string gf1valueString = gf1value.ToString();
@@ -1524,7 +1521,7 @@ namespace LorveTix.AppClasses
                         if (grp.GroupFilter2Column > 0)
                         {
                             List<object> grpDataGF1 = new List<object>();
-                            foreach (object o in _grpData)
+                            foreach (object o in groupData)
                             {
                                 object gf1value = pinfo_gf1c.GetValue(o, null);
                                 string gf1valueString = gf1value.ToString();
@@ -1533,9 +1530,9 @@ namespace LorveTix.AppClasses
                                     grpDataGF1.Add(o);
                                 }
                             }
-                            PropertyInfo pinfo_gf2c = repType_.GetProperty(Columns[grp.GroupFilter2Column].Path);
+                            PropertyInfo pinfo_gf2c = rowType.GetProperty(Columns[grp.GroupFilter2Column].Path);
                             List<string> gf2values = new List<string>();
-                            foreach (object o in _grpData)
+                            foreach (object o in groupData)
                             {
                                 object gf2value = pinfo_gf2c.GetValue(o, null);
                                 string gf2valueString = gf2value.ToString();
@@ -1571,7 +1568,7 @@ namespace LorveTix.AppClasses
                                         while (j < ColCount)
                                         {
                                             DGColumn c = Columns[j];
-                                            PropertyInfo pinfo = repType_.GetProperty(c.Path);
+                                            PropertyInfo pinfo = rowType.GetProperty(c.Path);
                                             object val = pinfo.GetValue(o, null);
                                             switch (c.Type)
                                             {
@@ -1638,7 +1635,7 @@ namespace LorveTix.AppClasses
                                         DGColumn c = Columns[j];
                                         if (c.TotalColumn)
                                         {
-                                            if (c.Type == 2)
+                                            if (c.Type == DGColumn.TYPE_DECIMAL)
                                             {
                                                 report += "<th style=\"text-align:left;\">\r\n";
                                                 report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
@@ -1664,7 +1661,7 @@ namespace LorveTix.AppClasses
                         else
                         {
                             //We now have the first groupfilter group and can loop thought the fullresults and write them to the table based on this value
-                            foreach (object o in _grpData)
+                            foreach (object o in groupData)
                             {
                                 object gf1value = pinfo_gf1c.GetValue(o, null);
                                 string gf1valueString = gf1value.ToString();
@@ -1677,7 +1674,7 @@ namespace LorveTix.AppClasses
                                     while (j < ColCount)
                                     {
                                         DGColumn c = Columns[j];
-                                        PropertyInfo pinfo = repType_.GetProperty(c.Path);
+                                        PropertyInfo pinfo = rowType.GetProperty(c.Path);
                                         object val = pinfo.GetValue(o, null);
                                         switch (c.Type)
                                         {
@@ -1742,7 +1739,7 @@ namespace LorveTix.AppClasses
                                 DGColumn c = Columns[j];
                                 if (c.TotalColumn)
                                 {
-                                    if (c.Type == 2)
+                                    if (c.Type == DGColumn.TYPE_DECIMAL)
                                     {
                                         report += "<th style=\"text-align:left;\">\r\n";
                                         report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"
@@ -1768,20 +1765,20 @@ namespace LorveTix.AppClasses
                 else
                 {
                     //we have no filter groups so just plot all the results
-                    IList<object> _grpData = grp.Data;
+                    IList<object> groupData = grp.Data;
 
-                    foreach (object o in _grpData)
+                    foreach (object o in groupData)
                     {
-                        Type repType = o.GetType();
+                        Type rowType = o.GetType();
                         int j = 0;
                         report += "<tr>\r\n";
                         while (j < ColCount)
                         {
                             DGColumn c = Columns[j];
-                            PropertyInfo pinfo = repType.GetProperty(c.Path);
+                            PropertyInfo pinfo = rowType.GetProperty(c.Path);
                             object val = null;
                             if (c.Path.Contains('.')) val = getValue(o, c.Path.Split('.'), 0);
-                            else if (repType == typeof(ExpandoObject)) ((IDictionary<string, object>)o).TryGetValue(c.Path, out val);
+                            else if (rowType == typeof(ExpandoObject)) ((IDictionary<string, object>)o).TryGetValue(c.Path, out val);
                             else val = pinfo.GetValue(o, null);
                             switch (c.Type)
                             {
@@ -1834,7 +1831,7 @@ namespace LorveTix.AppClasses
                         report += "</tr>\r\n";
 
                     }
-                    _grpData = null;
+                    groupData = null;
                 }
                 //Footer Row
                 if (ShowGroupTotals)
@@ -1846,7 +1843,7 @@ namespace LorveTix.AppClasses
                         DGColumn c = Columns[j];
                         if (c.TotalColumn)
                         {
-                            if (c.Type == 2)
+                            if (c.Type == DGColumn.TYPE_DECIMAL)
                             {
                                 report += "<th style=\"text-align:left;\">\r\n";
                                 report += "<span style=\"font-size:" + string.Format("{0:N2}", (12 * c.PrintFontScale)) + "px;text-align:right;\">"

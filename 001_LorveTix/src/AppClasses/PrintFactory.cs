@@ -38,10 +38,10 @@ namespace LorveTix.AppClasses
             foreach (PrintBlock p in DocumentBlocks)
             {
                 
-                Section v_temp = new Section();
+                Section v_section = new Section();
                 if (p.NewPage)
                 {
-                    v_temp.BreakPageBefore = true;
+                    v_section.BreakPageBefore = true;
                 }
                 switch (p.Type)
                 {
@@ -50,21 +50,21 @@ namespace LorveTix.AppClasses
                         paragraph.Margin = new Thickness(0,0,0,10);
                         if (p.FontSize > 0)
                             paragraph.FontSize = p.FontSize;
-                        v_temp.Blocks.Add(paragraph);
+                        v_section.Blocks.Add(paragraph);
                         break;
                     case PrintBlock.TYPE_HEADER:
                         paragraph = new Paragraph(new Run(p.Text) { FontWeight = p.IsBold ? FontWeights.Bold : FontWeights.Normal }) { FontSize = 18 };
                         paragraph.Margin = new Thickness(0, 0, 0, 15);
                         if (p.FontSize > 0)
                             paragraph.FontSize = p.FontSize;
-                        v_temp.Blocks.Add(paragraph);
+                        v_section.Blocks.Add(paragraph);
                         break;
                     case PrintBlock.TYPE_SUBHEADER:
                         paragraph = new Paragraph(new Run(p.Text) { FontWeight = FontWeights.Bold }) { FontSize = 14 };
                         paragraph.Margin = new Thickness(0, 0, 0, 12);
                         if (p.FontSize > 0)
                             paragraph.FontSize = p.FontSize;
-                        v_temp.Blocks.Add(paragraph);
+                        v_section.Blocks.Add(paragraph);
                         break;
                     case PrintBlock.TYPE_DIVIDER:
                         Rectangle rect = new Rectangle();
@@ -76,7 +76,7 @@ namespace LorveTix.AppClasses
 
                         BlockUIContainer v_line = new BlockUIContainer(rect);
 
-                        v_temp.Blocks.Add(v_line);
+                        v_section.Blocks.Add(v_line);
                         break;
                     case PrintBlock.TYPE_TABLE:
                         p.CellSizes = CalculatePageColumnSizes(IsLandscape, p.CellSizes);
@@ -158,30 +158,30 @@ namespace LorveTix.AppClasses
                             table.RowGroups[0].Rows.Add(tableRow);
                         }
 
-                        v_temp.Blocks.Add(table);
+                        v_section.Blocks.Add(table);
 
                         break;
                     case PrintBlock.TYPE_SCREEN:
                         Paragraph v_p = new Paragraph();
                         v_p.Inlines.Add((Grid)p.Control);
-                        v_temp.Blocks.Add(v_p);
+                        v_section.Blocks.Add(v_p);
                         break;
                         
                 
                 }
-                document.Blocks.Add(v_temp);
+                document.Blocks.Add(v_section);
             }
-            VPrintPreview window = new VPrintPreview(document, IsLandscape, Title);
+            VPrintPreview preview = new VPrintPreview(document, IsLandscape, Title);
 
             if (master)
             {
-                OWindow v_wind = new OWindow(window);
-                v_wind.Show();
+                OWindow v_window = new OWindow(preview);
+                v_window.Show();
             }
             else if (Page != null)
-                Page.ShowDialog(window);
+                Page.ShowDialog(preview);
             else
-                AppController.ShowDialog(window);
+                AppController.ShowDialog(preview);
         }
 
         private object getValue(object obj, string[] hierachy,int index)
@@ -214,7 +214,7 @@ namespace LorveTix.AppClasses
 
         static double[] CalculatePageColumnSizes(Boolean IsLandscape, double[] widths)
         {
-            List<double> v_percentWidths = new List<double>();
+            List<double> v_pixelWidths = new List<double>();
 
             double resolution = 96;
 
@@ -231,15 +231,13 @@ namespace LorveTix.AppClasses
                 v_DesiredPagesize = v_SmallPageX - 100;
             }
 
-            double v_refreshRate;
-
-            v_refreshRate = v_DesiredPagesize / 100;
+            double v_pixelsPerPercent = v_DesiredPagesize / 100;
 
             foreach (double d in widths)
             {
-                v_percentWidths.Add(d * v_refreshRate);
+                v_pixelWidths.Add(d * v_pixelsPerPercent);
             }
-            return v_percentWidths.ToArray();
+            return v_pixelWidths.ToArray();
         }
 
     }

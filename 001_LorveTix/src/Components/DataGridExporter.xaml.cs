@@ -36,13 +36,13 @@ namespace LorveTix.Components
         private void _exportWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             e.Result = false;
-            string da = (string)e.Argument;
-            _fileLocation = da;
+            string file = (string)e.Argument;
+            _fileLocation = file;
             if (_isExcel ) {
-                e.Result = _printClass.WriteToExcel(da);
+                e.Result = _printClass.WriteToExcel(file);
             }
             else {
-                e.Result = _printClass.PrintToCSV(da);
+                e.Result = _printClass.PrintToCSV(file);
             }
         }
 
@@ -51,7 +51,7 @@ namespace LorveTix.Components
             HideLoadingSplash();
             if ( (bool)e.Result ) {
                 if (_isExcel) {
-                    if (cbx_openFile2.IsChecked == true) {
+                    if (cbx_openFile_excel.IsChecked == true) {
                         try {
                             System.Diagnostics.Process.Start(_fileLocation);
                         } catch {}
@@ -60,7 +60,7 @@ namespace LorveTix.Components
                     else ShowMessage(message_overlay.SUCCESS, "Export complete", this);
                 }
                 else {
-                    if (cbx_openFile1.IsChecked == true) {
+                    if (cbx_openFile_csv.IsChecked == true) {
                         try {
                             System.Diagnostics.Process.Start(_fileLocation);
                         }
@@ -75,11 +75,11 @@ namespace LorveTix.Components
 
         private void LaunchFileBrowser (int Type) {
             if (Type == 0) {
-                FileBrowser fb = new FileBrowser(tbx_file2, true, "xlsx");
+                FileBrowser fb = new FileBrowser(tbx_file_excel, true, "xlsx");
                 AppController.ShowBrowser(fb);
             }
             else {
-                FileBrowser fb = new FileBrowser(tbx_file1, true, "csv");
+                FileBrowser fb = new FileBrowser(tbx_file_csv, true, "csv");
                 AppController.ShowBrowser(fb);
             }
         }
@@ -101,37 +101,37 @@ namespace LorveTix.Components
 
         private void export_excel(object sender, RoutedEventArgs e)
         {
-            if (tbx_file2.Text.Length > 0) {
-                _printClass.ShowGroupTotals = cbx_totals2.IsChecked.Value;
-                _printClass.ShowHeaders = cbx_headers2.IsChecked.Value;
+            if (tbx_file_excel.Text.Length > 0) {
+                _printClass.ShowGroupTotals = cbx_totals_excel.IsChecked.Value;
+                _printClass.ShowHeaders = cbx_headers_excel.IsChecked.Value;
                 _printClass.Delimiter = ",";
                 _isExcel = true;
-                exportData(tbx_file2.Text);
+                exportData(tbx_file_excel.Text);
             }
             else ShowMessage(message_overlay.REQUIRED, "Please select an export file location");
         }
         private void export_csv(object sender, RoutedEventArgs e)
         {
             _isExcel = false;
-            if (tbx_file1.Text.Length > 0)
+            if (tbx_file_csv.Text.Length > 0)
             {
                 if (cbx_customDelimiter.IsChecked == true)
                 {
                     if (tbx_delimiter.Text.Length > 0)
                     {
-                        _printClass.ShowGroupTotals = cbx_totals1.IsChecked.Value;
-                        _printClass.ShowHeaders = cbx_headers1.IsChecked.Value;
+                        _printClass.ShowGroupTotals = cbx_totals_csv.IsChecked.Value;
+                        _printClass.ShowHeaders = cbx_headers_csv.IsChecked.Value;
                         _printClass.Delimiter = tbx_delimiter.Text;
-                        exportData(tbx_file1.Text);
+                        exportData(tbx_file_csv.Text);
                     }
                     else ShowMessage(message_overlay.REQUIRED, "Please enter a custom delimiter filed such as a comma etc");
                 }
                 else
                 {
-                    _printClass.ShowGroupTotals = cbx_totals1.IsChecked.Value;
-                    _printClass.ShowHeaders = cbx_headers1.IsChecked.Value;
+                    _printClass.ShowGroupTotals = cbx_totals_csv.IsChecked.Value;
+                    _printClass.ShowHeaders = cbx_headers_csv.IsChecked.Value;
                     _printClass.Delimiter = ",";
-                    exportData(tbx_file1.Text);
+                    exportData(tbx_file_csv.Text);
                 }                
             }
             else ShowMessage(message_overlay.REQUIRED, "Please select an export file location");
@@ -139,7 +139,7 @@ namespace LorveTix.Components
 
         private bool checkFileLocation()
         {
-            if (tbx_file1.Text.Length > 0 && tbx_file2.Text.Length > 0) return true;
+            if (tbx_file_csv.Text.Length > 0 && tbx_file_excel.Text.Length > 0) return true;
             else return false;
         }
 
@@ -152,12 +152,12 @@ namespace LorveTix.Components
             }
         }
 
-        private void RadioButton_Checked(object sender, RoutedEventArgs e)
+        private void rb_excel_Checked(object sender, RoutedEventArgs e)
         {
             if (tabControl != null) tabControl.SelectedIndex = 0;
         }
 
-        private void RadioButton_Checked_1(object sender, RoutedEventArgs e)
+        private void rb_csv_Checked(object sender, RoutedEventArgs e)
         {
             if (tabControl != null) tabControl.SelectedIndex = 1;
         }

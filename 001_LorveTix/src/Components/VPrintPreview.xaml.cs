@@ -47,7 +47,7 @@ namespace LorveTix.Components
             viewer.Document.PageWidth = width;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btn_print_Click(object sender, RoutedEventArgs e)
         {
 
             if (AppController.store.Free_Trial)
@@ -83,13 +83,13 @@ namespace LorveTix.Components
             }
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void btn_close_Click(object sender, RoutedEventArgs e)
         {
             Close();
             viewer.Document = null;
         }
 
-        private void radioButton_Checked(object sender, RoutedEventArgs e)
+        private void rb_portrait_Checked(object sender, RoutedEventArgs e)
         {
             isLandscape = false;
             if (isLoaded)
@@ -100,7 +100,7 @@ namespace LorveTix.Components
             }
         }
 
-        private void radioButton1_Checked(object sender, RoutedEventArgs e)
+        private void rb_landscape_Checked(object sender, RoutedEventArgs e)
         {
             isLandscape = true;
             if (isLoaded)
@@ -114,7 +114,7 @@ namespace LorveTix.Components
         private void OPage_Loaded(object sender, RoutedEventArgs e)
         {
             isLoaded = true;
-            if (isLandscape) radioButton1.IsChecked = true;
+            if (isLandscape) rb_landscape.IsChecked = true;
 
             if (v_ParentWindow != null)
             {
@@ -178,21 +178,19 @@ Footer: 40mm from the bottom of the paper";
         {
 
             DynamicDocumentPaginator paginator = ((IDocumentPaginatorSource)viewer.Document).DocumentPaginator as DynamicDocumentPaginator;
-            int N = paginator.PageCount;
+            int pageCount = paginator.PageCount;
 
-            MemoryStream m = new MemoryStream();
-            iTextSharp.text.Document pdfDocument = null;
-            PdfWriter pdfWriter = null;
-            pdfDocument = new iTextSharp.text.Document(new Rectangle(
+            MemoryStream pdfStream = new MemoryStream();
+            iTextSharp.text.Document pdfDocument = new iTextSharp.text.Document(new Rectangle(
                 isLandscape ? 1765 : 1240, 
                 isLandscape ? 1240 : 1765), 
                 0, 0, 0, 0);
-            pdfWriter = PdfWriter.GetInstance(pdfDocument, m);
+            PdfWriter pdfWriter = PdfWriter.GetInstance(pdfDocument, pdfStream);
             pdfDocument.AddAuthor("");
             pdfDocument.AddCreator("");
             pdfDocument.Open();
 
-            for (int i = 0; i < N; i++)
+            for (int i = 0; i < pageCount; i++)
             {
                 DocumentPage page = paginator.GetPage(i);
                 if (page.Visual != null)
@@ -223,10 +221,10 @@ Footer: 40mm from the bottom of the paper";
             pdfDocument.Close();
             pdfWriter.Close();
 
-            byte[] b = m.ToArray();
-            m.Close();
+            byte[] pdfBytes = pdfStream.ToArray();
+            pdfStream.Close();
 
-            return b;
+            return pdfBytes;
         }
         #endregion
 
