@@ -146,8 +146,8 @@ namespace LorveTix.Components
             FilterProcessor = new DataGridFilterProcessor();
             FilterProcessor.SearchDataGrid = _datagrid;
 
-            textChanged = new TextChangedEventHandler(OnTextChanges);
-            keyHandler = new KeyEventHandler(OnKeyDown);
+            textChanged = new TextChangedEventHandler(FilterTextBox_TextChanged);
+            keyHandler = new KeyEventHandler(FilterTextBox_PreviewKeyDown);
 
             mainGrid.ColumnDefinitions.Clear();
             mainGrid.Children.Clear();
@@ -205,8 +205,8 @@ namespace LorveTix.Components
                     CheckBox ch = new CheckBox();
                     ch.HorizontalAlignment = HorizontalAlignment.Center;
                     ch.VerticalAlignment = VerticalAlignment.Center;
-                    ch.Checked += Ch_Checked;
-                    ch.Unchecked += Ch_Unchecked;
+                    ch.Checked += FilterCheckBox_Checked;
+                    ch.Unchecked += FilterCheckBox_Unchecked;
                     ch.Style = (Style)FindResource("BlackCheckBox");
                     ch.Opacity = 0.7;
 
@@ -223,17 +223,17 @@ namespace LorveTix.Components
             _isLoaded = true;
         }
 
-        private void Ch_Unchecked(object sender, RoutedEventArgs e)
+        private void FilterCheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
             Filter();
         }
 
-        private void Ch_Checked(object sender, RoutedEventArgs e)
+        private void FilterCheckBox_Checked(object sender, RoutedEventArgs e)
         {
             Filter();
         }
 
-        private void OnKeyDown(object sender, KeyEventArgs e)
+        private void FilterTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
@@ -241,7 +241,7 @@ namespace LorveTix.Components
             }
         }
 
-        private void OnTextChanges(object sender, TextChangedEventArgs e)
+        private void FilterTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (_isLoaded)
             {

@@ -16,9 +16,9 @@ namespace LorveTix.Components
 			this.InitializeComponent();
 		}
 
-		public void setText(string s)
+		public void setText(string text)
 		{
-			this.label1.Content = s;
+			this.lbl_message.Content = text;
 		}
 	}
 }

@@ -113,7 +113,7 @@ namespace LorveTix.Components
             this._textBoxes = new List<TextBox>();
             mainGrid.ColumnDefinitions.Clear();
             mainGrid.Children.Clear();
-            _datagrid.Items.CurrentChanged += new EventHandler(changed);
+            _datagrid.Items.CurrentChanged += new EventHandler(Items_CurrentChanged);
             for (int x = 0; x < _datagrid.Columns.Count; x++)
             {
                 mainGrid.ColumnDefinitions.Add(new ColumnDefinition());
@@ -261,7 +261,7 @@ namespace LorveTix.Components
             }
         }
 
-        private void changed(object sender, EventArgs e)
+        private void Items_CurrentChanged(object sender, EventArgs e)
         {
             sumTotals();
         }
@@ -275,17 +275,17 @@ namespace LorveTix.Components
                     Binding b = ((_datagrid.Columns[t] as DataGridBoundColumn).Binding) as Binding;
                     if (_datagrid.Items.Count > 0)
                     {
-                        object bind = _datagrid.Items[0];
-                        if (bind != null)
+                        object firstItem = _datagrid.Items[0];
+                        if (firstItem != null)
                         {
-                            PropertyInfo prop = bind.GetType().GetProperty(b.Path.Path.ToString());
+                            PropertyInfo prop = firstItem.GetType().GetProperty(b.Path.Path);
                             if (prop == null)
                             {
-                                if (b.Path.Path.ToString().Contains('.'))
+                                if (b.Path.Path.Contains('.'))
                                 {
-                                    string[] parts = b.Path.Path.ToString().Split('.');
-                                    var part1 = getObjectValue(bind, parts[0], false);
-                                    prop = part1.GetType().GetProperty(parts[1]);
+                                    string[] parts = b.Path.Path.Split('.');
+                                    var parentValue = getObjectValue(firstItem, parts[0], false);
+                                    prop = parentValue.GetType().GetProperty(parts[1]);
                                 }
                             }
                             if (prop != null)
@@ -300,11 +300,11 @@ namespace LorveTix.Components
                                     {
                                         if (true)
                                         {
-                                            if (b.Path.Path.ToString().Contains('.'))
+                                            if (b.Path.Path.Contains('.'))
                                             {
                                                 try
                                                 {
-                                                    intSum += (int)getObjectValue(item, b.Path.Path.ToString(), true);
+                                                    intSum += (int)getObjectValue(item, b.Path.Path, true);
                                                 }
                                                 catch
                                                 {
@@ -315,7 +315,7 @@ namespace LorveTix.Components
                                             {
                                                 try
                                                 {
-                                                    intSum += (int)getObjectValue(item, b.Path.Path.ToString(), false);
+                                                    intSum += (int)getObjectValue(item, b.Path.Path, false);
                                                 }
                                                 catch
                                                 {
@@ -332,13 +332,13 @@ namespace LorveTix.Components
                                     {
                                         if (true)
                                         {
-                                            if (b.Path.Path.ToString().Contains('.'))
+                                            if (b.Path.Path.Contains('.'))
                                             {
-                                                doubleSum += (double)getObjectValue(item, b.Path.Path.ToString(), true);
+                                                doubleSum += (double)getObjectValue(item, b.Path.Path, true);
                                             }
                                             else
                                             {
-                                                doubleSum += (double)getObjectValue(item, b.Path.Path.ToString(), false);
+                                                doubleSum += (double)getObjectValue(item, b.Path.Path, false);
                                             }
                                         }
                                     }
@@ -350,11 +350,11 @@ namespace LorveTix.Components
                                     {
                                         if (true)
                                         {
-                                            if (b.Path.Path.ToString().Contains('.'))
+                                            if (b.Path.Path.Contains('.'))
                                             {
                                                 try
                                                 {
-                                                    decimalSum += (decimal)getObjectValue(item, b.Path.Path.ToString(), true);
+                                                    decimalSum += (decimal)getObjectValue(item, b.Path.Path, true);
                                                 }
                                                 catch
                                                 {
@@ -365,7 +365,7 @@ namespace LorveTix.Components
                                             {
                                                 try
                                                 {
-                                                    decimalSum += (decimal)getObjectValue(item, b.Path.Path.ToString(), false);
+                                                    decimalSum += (decimal)getObjectValue(item, b.Path.Path, false);
                                                 }
                                                 catch
                                                 {
@@ -400,17 +400,17 @@ namespace LorveTix.Components
                     Binding b = ((_datagrid.Columns[a] as DataGridBoundColumn).Binding) as Binding;
                     if (_datagrid.Items.Count > 0)
                     {
-                        object bind = _datagrid.Items[0];
-                        if (bind != null)
+                        object firstItem = _datagrid.Items[0];
+                        if (firstItem != null)
                         {
-                            PropertyInfo prop = bind.GetType().GetProperty(b.Path.Path.ToString());
+                            PropertyInfo prop = firstItem.GetType().GetProperty(b.Path.Path);
                             if (prop == null)
                             {
-                                if (b.Path.Path.ToString().Contains('.'))
+                                if (b.Path.Path.Contains('.'))
                                 {
-                                    string[] parts = b.Path.Path.ToString().Split('.');
-                                    var part1 = getObjectValue(bind, parts[0], false);
-                                    prop = part1.GetType().GetProperty(parts[1]);
+                                    string[] parts = b.Path.Path.Split('.');
+                                    var parentValue = getObjectValue(firstItem, parts[0], false);
+                                    prop = parentValue.GetType().GetProperty(parts[1]);
                                 }
                             }
                             if (prop != null)
@@ -423,13 +423,13 @@ namespace LorveTix.Components
                                 {
                                     foreach (var item in _datagrid.Items)
                                     {
-                                        if (b.Path.Path.ToString().Contains('.'))
+                                        if (b.Path.Path.Contains('.'))
                                         {
-                                            intSum += (int)getObjectValue(item, b.Path.Path.ToString(), true);
+                                            intSum += (int)getObjectValue(item, b.Path.Path, true);
                                         }
                                         else
                                         {
-                                            intSum += (int)getObjectValue(item, b.Path.Path.ToString(), false);
+                                            intSum += (int)getObjectValue(item, b.Path.Path, false);
                                         }
                                     }
                                     _textBoxes[a].Text = String.Format("{0:N0}", (double)intSum / _datagrid.Items.Count);
@@ -438,13 +438,13 @@ namespace LorveTix.Components
                                 {
                                     foreach (var item in _datagrid.Items)
                                     {
-                                        if (b.Path.Path.ToString().Contains('.'))
+                                        if (b.Path.Path.Contains('.'))
                                         {
-                                            doubleSum += (double)getObjectValue(item, b.Path.Path.ToString(), true);
+                                            doubleSum += (double)getObjectValue(item, b.Path.Path, true);
                                         }
                                         else
                                         {
-                                            doubleSum += (double)getObjectValue(item, b.Path.Path.ToString(), false);
+                                            doubleSum += (double)getObjectValue(item, b.Path.Path, false);
                                         }
                                     }
                                     _textBoxes[a].Text = String.Format("{0:N2}", doubleSum / _datagrid.Items.Count);
@@ -453,13 +453,13 @@ namespace LorveTix.Components
                                 {
                                     foreach (var item in _datagrid.Items)
                                     {
-                                        if (b.Path.Path.ToString().Contains('.'))
+                                        if (b.Path.Path.Contains('.'))
                                         {
-                                            decimalSum += (decimal)getObjectValue(item, b.Path.Path.ToString(), true);
+                                            decimalSum += (decimal)getObjectValue(item, b.Path.Path, true);
                                         }
                                         else
                                         {
-                                            decimalSum += (decimal)getObjectValue(item, b.Path.Path.ToString(), false);
+                                            decimalSum += (decimal)getObjectValue(item, b.Path.Path, false);
                                         }
                                     }
                                     if (_datagrid.Items.Count > 0)

@@ -23,7 +23,7 @@ namespace LorveTix.Components
         string SelectionPath;
         BrowseItem SelectedItem;
         bool IsSave;
-        bool  isdirect;
+        bool  UsesCallback;
         public string Extension;
 
 
@@ -43,7 +43,7 @@ namespace LorveTix.Components
             InitializeComponent();
             CurrentDirectory = new ObservableCollection<BrowseItem>();
             ShowFiles = true;
-            isdirect = true;
+            UsesCallback = true;
             browse_select = BrowseCallBack;
             lbl_Header.Content = "Browse ";
             Extension = "";
@@ -54,7 +54,7 @@ namespace LorveTix.Components
             InitializeComponent();
             CurrentDirectory = new ObservableCollection<BrowseItem>();
             ShowFiles = !SelectDirectory;
-            isdirect = true;
+            UsesCallback = true;
             browse_select = BrowseCallBack;
             lbl_Header.Content = "Browse ";
             Extension = "";
@@ -65,7 +65,7 @@ namespace LorveTix.Components
             InitializeComponent();
             CurrentDirectory = new ObservableCollection<BrowseItem>();
             ShowFiles = true;
-            isdirect = true;
+            UsesCallback = true;
             IsSave = isSave;
             tbx_Path.IsReadOnly = !isSave;
             save_select = SaveCallBack;
@@ -116,10 +116,10 @@ namespace LorveTix.Components
             DirectoryView.ItemsSource = CurrentDirectory;
             lbl_Header.Content = "Browse: This computer";
 
-            String favposition = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
-            if (favposition.Length > 0)
+            String favoritesPath = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
+            if (favoritesPath.Length > 0)
             {
-                String[] favs = Directory.GetDirectories(favposition);
+                String[] favs = Directory.GetDirectories(favoritesPath);
                 foreach (string fav in favs)
                 {
                     DirectoryInfo fv = new DirectoryInfo(fav);
@@ -132,9 +132,9 @@ namespace LorveTix.Components
 
         public void LoadDirectory(string Path)
         {
-            DirectoryInfo handle = new DirectoryInfo(Path);
-            if ( handle != null) {
-                lbl_Header.Content = "Browse: " + handle.Name;
+            DirectoryInfo folder = new DirectoryInfo(Path);
+            if ( folder != null) {
+                lbl_Header.Content = "Browse: " + folder.Name;
             }
 
             LastPath = Path;
@@ -172,10 +172,10 @@ namespace LorveTix.Components
                         string target = this.ResolveShortcut(file);
                         if (target.Length > 2)
                         {
-                            FileInfo ffi = new FileInfo(target);
+                            FileInfo targetInfo = new FileInfo(target);
                             if (!Directory.Exists(target))
                             {
-                                CurrentDirectory.Add(new BrowseItem() { Name = fi.Name, Path = ffi.FullName, IsDirectory = false, Image = "/SOLVEREX Panel;component/Images/blue_file.png" });
+                                CurrentDirectory.Add(new BrowseItem() { Name = fi.Name, Path = targetInfo.FullName, IsDirectory = false, Image = "/SOLVEREX Panel;component/Images/blue_file.png" });
                             }
                             else CurrentDirectory.Add(new BrowseItem() { Name = fi.Name, Path = target, IsDirectory = true, Image = "/SOLVEREX Panel;component/Images/blue_folder.png" });
                         }
@@ -213,7 +213,7 @@ namespace LorveTix.Components
         private TextBox TargetTextBox;
         private bool AllowFileDrop;
 
-        string ig_folder;
+        string img_folder;
         string img_storage;
         string img_desktop;
         string img_fav;
@@ -285,14 +285,14 @@ namespace LorveTix.Components
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] file = (string[])e.Data.GetData(DataFormats.FileDrop);
+                string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 try
                 {
-                    FileInfo fi = new FileInfo(file[0]);
-                    DirectoryInfo da = fi.Directory;
-                    if (da != null)
+                    FileInfo fi = new FileInfo(files[0]);
+                    DirectoryInfo folder = fi.Directory;
+                    if (folder != null)
                     {
-                        LoadDirectory(da.FullName);
+                        LoadDirectory(folder.FullName);
                     }
 
                     if (ShowFiles)
@@ -315,10 +315,10 @@ namespace LorveTix.Components
         {
             if (DirectoryView.SelectedItem != null)
             {
-                BrowseItem di = (BrowseItem)DirectoryView.SelectedItem;
-                SelectedItem = di;
-                if ( !IsSave) tbx_Path.Text = di.Path;
-                SelectionPath = (IsSave && !di.IsDirectory) ? LastPath : di.Path;
+                BrowseItem item = (BrowseItem)DirectoryView.SelectedItem;
+                SelectedItem = item;
+                if ( !IsSave) tbx_Path.Text = item.Path;
+                SelectionPath = (IsSave && !item.IsDirectory) ? LastPath : item.Path;
             }
         }
 
@@ -326,13 +326,13 @@ namespace LorveTix.Components
         {
             if (LinksView.SelectedItem != null)
             {
-                BrowseItem di = (BrowseItem)LinksView.SelectedItem;
-                SelectedItem = di;
-                if (!IsSave) tbx_Path.Text = di.Path;
-                SelectionPath = di.Path;
-                if (di.IsDirectory)
+                BrowseItem item = (BrowseItem)LinksView.SelectedItem;
+                SelectedItem = item;
+                if (!IsSave) tbx_Path.Text = item.Path;
+                SelectionPath = item.Path;
+                if (item.IsDirectory)
                 {
-                    LoadDirectory(di.Path);
+                    LoadDirectory(item.Path);
                 }
             }
         }
@@ -341,10 +341,10 @@ namespace LorveTix.Components
         {
             if (LinksView.SelectedItem != null)
             {
-                BrowseItem di = (BrowseItem)LinksView.SelectedItem;
-                if (di.IsDirectory)
+                BrowseItem item = (BrowseItem)LinksView.SelectedItem;
+                if (item.IsDirectory)
                 {
-                    LoadDirectory(di.Path);
+                    LoadDirectory(item.Path);
                 }
             }
         }
@@ -353,20 +353,20 @@ namespace LorveTix.Components
         {
             if (DirectoryView.SelectedItem != null)
             {
-                BrowseItem di = (BrowseItem)DirectoryView.SelectedItem;
-                if (di.IsDirectory)
+                BrowseItem item = (BrowseItem)DirectoryView.SelectedItem;
+                if (item.IsDirectory)
                 {
-                    LoadDirectory(di.Path);
+                    LoadDirectory(item.Path);
                 }
             }
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void btn_cancel_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
 
-        private void image_MouseDown(object sender, MouseButtonEventArgs e)
+        private void img_parent_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (LastPath != null)
             {
@@ -382,7 +382,7 @@ namespace LorveTix.Components
             }
         }
 
-        private void button_Click(object sender, RoutedEventArgs e)
+        private void btn_select_Click(object sender, RoutedEventArgs e)
         {
             if ( SelectionPath == null ) ShowMessage(message_overlay.ERROR, "Please select a valid save location."); 
             else if (SelectionPath.Length < 1) 
@@ -398,7 +398,7 @@ namespace LorveTix.Components
                         if ( SelectedItem != null ) {
                             if (SelectedItem.IsDirectory) ShowMessage(message_overlay.REQUIRED, "Select a file");
                             else {
-                                if (isdirect)
+                                if (UsesCallback)
                                 {
                                     if (save_select != null) save_select(SelectionPath);
                                     else browse_select(SelectionPath);
@@ -415,7 +415,7 @@ namespace LorveTix.Components
                         {
                             if (!SelectedItem.IsDirectory) ShowMessage(message_overlay.REQUIRED, "Select a folder");
                             else {
-                                if (isdirect)
+                                if (UsesCallback)
                                 {
                                     browse_select(SelectionPath);
                                 }
@@ -431,7 +431,7 @@ namespace LorveTix.Components
                     {
                         DirectoryInfo di = new DirectoryInfo(SelectionPath);
                         string name = tbx_Path.Text.EndsWith("." + Extension, StringComparison.OrdinalIgnoreCase) ? tbx_Path.Text.Substring(0, tbx_Path.Text.Length - Extension.Length - 1) : tbx_Path.Text;
-                        if (isdirect)
+                        if (UsesCallback)
                         {
                             save_select(di.FullName + "\\" + name + "." + Extension);
                         }

@@ -50,7 +50,7 @@ namespace LorveTix.Components
                     nameof(FrameIndex),
                     typeof(int),
                     typeof(GifImage),
-                    new UIPropertyMetadata(0, ChangingFrameIndex));
+                    new UIPropertyMetadata(0, FrameIndexPropertyChanged));
 
             AutoStartProperty =
                 DependencyProperty.Register(
@@ -90,11 +90,11 @@ namespace LorveTix.Components
         }
 
 
-        private static void ChangingFrameIndex(DependencyObject obj,
-            DependencyPropertyChangedEventArgs ev)
+        private static void FrameIndexPropertyChanged(DependencyObject sender,
+            DependencyPropertyChangedEventArgs e)
         {
-            var gifImage = obj as GifImage;
-            gifImage.Source = gifImage._gifDecoder.Frames[(int)ev.NewValue];
+            var gifImage = sender as GifImage;
+            gifImage.Source = gifImage._gifDecoder.Frames[(int)e.NewValue];
         }
 
         public bool AutoStart

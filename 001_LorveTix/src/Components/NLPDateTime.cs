@@ -184,10 +184,10 @@ namespace LorveTix.Components
             }
             else if ((data.ToLower().EndsWith("st") || data.ToLower().EndsWith("nd") || data.ToLower().EndsWith("rd") || data.ToLower().EndsWith("th")) && data.Length > 2 && char.IsDigit(data[0]))
             {
-                string tdata = data.Substring(0, data.Length - 2);
+                string day_text = data.Substring(0, data.Length - 2);
                 try
                 {
-                    the_part.date_number = int.Parse(tdata);
+                    the_part.date_number = int.Parse(day_text);
                     the_part.type = part.TYPE_DATEDAY;
                 }
                 catch
@@ -198,9 +198,9 @@ namespace LorveTix.Components
             else if (months.ContainsKey(data.ToUpper()))
             {
                 the_part.type = part.TYPE_DATEMONTH;
-                int vv = 0;
-                months.TryGetValue(data.ToUpper(), out vv);
-                the_part.date_number = vv;
+                int month = 0;
+                months.TryGetValue(data.ToUpper(), out month);
+                the_part.date_number = month;
             }
             else if (days.ContainsKey(data.ToUpper()))
             {
@@ -263,16 +263,16 @@ namespace LorveTix.Components
             {
                 try
                 {
-                    int vv = int.Parse(data);
+                    int number = int.Parse(data);
 
                     if (the_part.type == part.TYPE_TIMEVALUE)
                     {
-                        the_part.hour_number = vv;
-                        if (pm == true && vv < 12 && vv > 0)
+                        the_part.hour_number = number;
+                        if (pm == true && number < 12 && number > 0)
                         {
-                            the_part.hour_number = vv + 12;
+                            the_part.hour_number = number + 12;
                         }
-                        else if (am == true && vv == 12)
+                        else if (am == true && number == 12)
                         {
                             the_part.hour_number = 0;
                         }
@@ -280,12 +280,12 @@ namespace LorveTix.Components
                     else if (data.Length == 4)
                     {
                         the_part.type = part.TYPE_DATEYEAR;
-                        the_part.date_number = vv;
+                        the_part.date_number = number;
                     }
                     else
                     {
                         the_part.type = part.TYPE_NUMBER;
-                        the_part.var_number = vv;
+                        the_part.var_number = number;
                     }
                 }
                 catch

@@ -176,21 +176,21 @@ namespace LorveTix.Components
         /// <summary>
         /// The counter is passed through, so callers can chain boxes: starting at 0, two boxes
         /// whose text fails to parse return 2. A valid box sets its label to label_brush and
-        /// returns CHK unchanged.
+        /// returns errorCount unchanged.
         /// </summary>
-        public int Validate(SolidColorBrush label_brush, Label L, int CHK)
+        public int Validate(SolidColorBrush label_brush, Label label, int errorCount)
         {
             try
             {
-                int x = Convert.ToInt32(Text);
-                L.Foreground = label_brush;
+                Convert.ToInt32(Text);
+                label.Foreground = label_brush;
             }
             catch
             {
-                L.Foreground = LabelError;
-                CHK= CHK + 1;
+                label.Foreground = LabelError;
+                errorCount = errorCount + 1;
             }
-            return CHK;
+            return errorCount;
         }
     }
 }

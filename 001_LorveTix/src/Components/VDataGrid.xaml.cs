@@ -86,7 +86,7 @@ namespace LorveTix.Components
         public VDataGrid()
         {
             InitializeComponent();
-            DataGrid = main_datagird;
+            DataGrid = main_datagrid;
 
             SetStyle();
         }
@@ -111,7 +111,7 @@ namespace LorveTix.Components
 
         public void RefreshMessage()
         {
-            this.main_datagird_SourceUpdated(null, null);
+            this.main_datagrid_SourceUpdated(null, null);
             dg_totals.sumTotals();
         }
 
@@ -136,7 +136,7 @@ namespace LorveTix.Components
             else lbl_clear.Visibility = Visibility.Collapsed;
         }
 
-        public void RowStyleSetter(MouseEventHandler _event)
+        public void RowStyleSetter(MouseEventHandler mouseMoveHandler)
         {
             //Create DataGrid row style
             Style style = new Style() { TargetType = typeof(DataGridRow) };
@@ -144,7 +144,7 @@ namespace LorveTix.Components
             style.Setters.Add(new EventSetter()
             {
                 Event = DataGridRow.MouseMoveEvent,
-                Handler = _event
+                Handler = mouseMoveHandler
             });
 
             //Create alternating rows
@@ -154,10 +154,10 @@ namespace LorveTix.Components
             secondary.Setters.Add(new Setter(DataGridRow.BackgroundProperty, new SolidColorBrush(Colors.WhiteSmoke)));
 
             //Create mouse over style
-            Trigger t1 = new Trigger { Property = DataGridRow.IsMouseOverProperty, Value = true };
-            t1.Setters.Add(new Setter(DataGridRow.BackgroundProperty, new SolidColorBrush(Color.FromArgb(32, 64, 64, 64))));
-            Trigger t2 = new Trigger { Property = DataGridRow.IsMouseOverProperty, Value = true };
-            t2.Setters.Add(new Setter(DataGridRow.ForegroundProperty, (SolidColorBrush)this.FindResource("TextBrush")));
+            Trigger hoverBackground = new Trigger { Property = DataGridRow.IsMouseOverProperty, Value = true };
+            hoverBackground.Setters.Add(new Setter(DataGridRow.BackgroundProperty, new SolidColorBrush(Color.FromArgb(32, 64, 64, 64))));
+            Trigger hoverForeground = new Trigger { Property = DataGridRow.IsMouseOverProperty, Value = true };
+            hoverForeground.Setters.Add(new Setter(DataGridRow.ForegroundProperty, (SolidColorBrush)this.FindResource("TextBrush")));
 
             //Create seleceted items style
             MultiTrigger selected = new MultiTrigger();
@@ -175,12 +175,12 @@ namespace LorveTix.Components
 
             style.Triggers.Add(primary);
             style.Triggers.Add(secondary);
-            style.Triggers.Add(t1);
-            style.Triggers.Add(t2);
+            style.Triggers.Add(hoverBackground);
+            style.Triggers.Add(hoverForeground);
             style.Triggers.Add(selected);
             style.Triggers.Add(selectedinactive);
 
-            main_datagird.RowStyle = style;
+            main_datagrid.RowStyle = style;
         }
 
         private void lbl_clear_MouseDown(object sender, MouseButtonEventArgs e)
@@ -270,8 +270,7 @@ namespace LorveTix.Components
         {
             SaveWidths();
 
-            string currentSettings = "";
-            currentSettings = string.Join(",", OptionsData);
+            string currentSettings = string.Join(",", OptionsData);
             currentSettings += "#" + string.Join(",", ColumnWidths);
             currentSettings += "#" + string.Join(",", ColumnOrder);
 
@@ -329,7 +328,7 @@ namespace LorveTix.Components
 
         public void UpdateBinding()
         {
-            foreach(DataGridColumn c in main_datagird.Columns)
+            foreach(DataGridColumn c in main_datagrid.Columns)
             {
                 if(c.GetType() == typeof(DataGridCheckBoxColumn))
                 {
@@ -360,7 +359,7 @@ namespace LorveTix.Components
             SelectedColumns.Sort((x, y) => x.Position.CompareTo(y.Position));
             
             //set up data grid
-            main_datagird.Columns.Clear();
+            main_datagrid.Columns.Clear();
 
             //create columns for grid
             int count = 0;
@@ -379,16 +378,15 @@ namespace LorveTix.Components
                     average_columns.Add(count);
                 }
 
-                main_datagird.Columns.Add(column.CreateColumn(count));
+                main_datagrid.Columns.Add(column.CreateColumn(count));
                 count++;
             }
 
-            var last_column = SelectedColumns.Last();
-            last_column.IsLast = true;
+            SelectedColumns.Last().IsLast = true;
 
             dg_filters.SetWELNEFENDataGrid(this);
 
-            dg_totals.DataGrid = main_datagird;
+            dg_totals.DataGrid = main_datagrid;
             dg_totals.TotalColumns = total_columns.ToArray();
             dg_totals.AverageColumns = average_columns.ToArray();
         }
@@ -401,7 +399,7 @@ namespace LorveTix.Components
             dg_filters.FilterScroll.ScrollToHorizontalOffset(e.HorizontalOffset);
             dg_totals.TotalsScroll.ScrollToHorizontalOffset(e.HorizontalOffset);
 
-            ScrollViewer sv = FindVisualChild<ScrollViewer>(main_datagird);
+            ScrollViewer sv = FindVisualChild<ScrollViewer>(main_datagrid);
 
             Visibility vertVis = sv.ComputedVerticalScrollBarVisibility;
             Visibility horzVis = sv.ComputedHorizontalScrollBarVisibility;
@@ -435,7 +433,7 @@ namespace LorveTix.Components
             return null;
         }
 
-        private void main_datagird_ColumnDisplayIndexChanged(object sender, DataGridColumnEventArgs e)
+        private void main_datagrid_ColumnDisplayIndexChanged(object sender, DataGridColumnEventArgs e)
         {
             UpdatePositions();
             dg_totals.sumTotals();
@@ -446,7 +444,7 @@ namespace LorveTix.Components
             List<int> total_columns = new List<int>();
             List<int> average_columns = new List<int>();
 
-            foreach (DataGridColumn column in main_datagird.Columns)
+            foreach (DataGridColumn column in main_datagrid.Columns)
             {
                 foreach (DGPrintClass.DGColumn dg_column in StaticColumns)
                 {
@@ -456,12 +454,12 @@ namespace LorveTix.Components
 
                         if (dg_column.TotalColumn)
                         {
-                            total_columns.Add(main_datagird.Columns.IndexOf(column));
+                            total_columns.Add(main_datagrid.Columns.IndexOf(column));
                         }
 
                         else if (dg_column.AverageColumn)
                         {
-                            average_columns.Add(main_datagird.Columns.IndexOf(column));
+                            average_columns.Add(main_datagrid.Columns.IndexOf(column));
                         }
 
                         dg_column.Width = Convert.ToInt32(column.ActualWidth);
@@ -470,15 +468,15 @@ namespace LorveTix.Components
                 }
             }
 
-            dg_filters.DataGrid = main_datagird;
-            dg_totals.DataGrid = main_datagird;
+            dg_filters.DataGrid = main_datagrid;
+            dg_totals.DataGrid = main_datagrid;
             dg_totals.TotalColumns = total_columns.ToArray();
             dg_totals.AverageColumns = average_columns.ToArray();
         }
 
         private void SaveWidths()
         {
-            foreach (DataGridColumn column in main_datagird.Columns)
+            foreach (DataGridColumn column in main_datagrid.Columns)
             {
                 foreach (DGPrintClass.DGColumn dg_column in StaticColumns)
                 {
@@ -552,9 +550,7 @@ namespace LorveTix.Components
             { 
                 if (view.Cast<object>().Count() > 1500 )
                 {
-                    bool param = AppController.ShowQuestion("Confirm", "There are over 1500 rows of data, are you sure you wish to continue?\r\nYour system may become unresponsive while preparing the print preview.");
-
-                    if (!param) return;
+                    if (!AppController.ShowQuestion(question_overlay.CONFIRM, "There are over 1500 rows of data, are you sure you wish to continue?\r\nYour system may become unresponsive while preparing the print preview.")) return;
                 }
 
                 if (view.Cast<object>().Count() == 0)
@@ -599,7 +595,7 @@ namespace LorveTix.Components
 
             if (e.Error == null && document != null)
             {
-                SimpleDelegate pd = new SimpleDelegate(() =>
+                SimpleDelegate showPreview = new SimpleDelegate(() =>
                 {
                     documentViewer = new VPrintPreview(document, is_landscape, print_title);
 
@@ -610,7 +606,7 @@ namespace LorveTix.Components
                         AppController.ShowDialog(documentViewer, true, true);
                 });
 
-                this.Dispatcher.BeginInvoke(pd);
+                this.Dispatcher.BeginInvoke(showPreview);
             }
             else
                 AppController.ShowMessage(message_overlay.ERROR, "There was an error creating the print document, please try again");
@@ -666,16 +662,16 @@ namespace LorveTix.Components
 
                 pr.DataGroups.Add(main_group);
 
-                DataGridExporter prop = new DataGridExporter(pr, Title);
+                DataGridExporter exporter = new DataGridExporter(pr, Title);
 
-                if (page != null) page.ShowDialog(prop, true, false);
-                else AppController.ShowDialog(prop, true, false); ;
+                if (page != null) page.ShowDialog(exporter, true, false);
+                else AppController.ShowDialog(exporter, true, false);
             }
         }
 
-        private void main_datagird_SourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        private void main_datagrid_SourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
         {
-            if (main_datagird.Items.Count > 0)
+            if (main_datagrid.Items.Count > 0)
             {
                 ShowMessage(false);
             }

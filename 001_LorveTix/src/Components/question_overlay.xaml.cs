@@ -76,13 +76,13 @@ namespace LorveTix.Components
         #region textbox input
 
 
-        private void NO_Click(object sender, RoutedEventArgs e)
+        private void btn_no_Click(object sender, RoutedEventArgs e)
         {
             _result = false;
             hide();
         }
 
-        private void YES_Click(object sender, RoutedEventArgs e)
+        private void btn_yes_Click(object sender, RoutedEventArgs e)
         {
             _result = true;
             hide();
