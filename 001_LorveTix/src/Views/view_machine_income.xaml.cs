@@ -227,9 +227,9 @@ namespace LorveTix.Views
 
                         var _m = _md.First();
 
-                        Machine _new_siteclass = new Machine();
-                        _new_siteclass.Name = _m.machineDescription;
-                        _new_siteclass.Serial = _m.manufacturersAwpSerialNumber;
+                        Machine _new_machine = new Machine();
+                        _new_machine.Name = _m.machineDescription;
+                        _new_machine.Serial = _m.manufacturersAwpSerialNumber;
 
 
                         int _d = 0;
@@ -246,7 +246,7 @@ namespace LorveTix.Views
                         {
                             var _dd = _md.Where(a => a.timeStamp >= _from && a.timeStamp < _to);
                             var _deposits = _dd.Where(b => b.transactionType.Equals("deposit"));
-                            var _withdrawals = _dd.Where(b2 => b2.transactionType.Equals("withdrawal"));
+                            var _withdrawals = _dd.Where(c => c.transactionType.Equals("withdrawal"));
 
                             Console.WriteLine(_d.ToString() + " " + _from.ToString() + " : " + _to.ToString()); 
                             Console.WriteLine("Trans: " + _dd.Count().ToString() + " Dep: " + _deposits.Count().ToString() + " Wit: " + _withdrawals.Count().ToString());
@@ -271,15 +271,15 @@ namespace LorveTix.Views
                             _new_dataclass.NET = _new_dataclass.Deposits + _new_dataclass.Withdrawals + _new_dataclass.AwardIn + _new_dataclass.AwardOut;
 
 
-                            _new_siteclass.DepositCount += _new_dataclass.DepositCount;
-                            _new_siteclass.WithdrawalCount += _new_dataclass.WithdrawalCount;
-                            _new_siteclass.Deposits += _new_dataclass.Deposits;
-                            _new_siteclass.Withdrawals += _new_dataclass.Withdrawals;
-                            _new_siteclass.AwardIn += _new_dataclass.AwardIn;
-                            _new_siteclass.AwardOut += _new_dataclass.AwardOut;
-                            _new_siteclass.NET += _new_dataclass.NET;
+                            _new_machine.DepositCount += _new_dataclass.DepositCount;
+                            _new_machine.WithdrawalCount += _new_dataclass.WithdrawalCount;
+                            _new_machine.Deposits += _new_dataclass.Deposits;
+                            _new_machine.Withdrawals += _new_dataclass.Withdrawals;
+                            _new_machine.AwardIn += _new_dataclass.AwardIn;
+                            _new_machine.AwardOut += _new_dataclass.AwardOut;
+                            _new_machine.NET += _new_dataclass.NET;
 
-                            _new_siteclass.Data.Add(_new_dataclass);
+                            _new_machine.Data.Add(_new_dataclass);
 
                             _from += 86400000;
                             _to += 86400000;
@@ -288,7 +288,7 @@ namespace LorveTix.Views
                             _d++;
                         }
 
-                        machine_data.Add(_new_siteclass);
+                        machine_data.Add(_new_machine);
                     }
                     e.Result = 1;
                 }
@@ -414,7 +414,7 @@ namespace LorveTix.Views
 
         private void bdr_print_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            dg_slus.Print("Machine Income", (OPage)null, false);
+            dg_slus.Print("Machine Income", null, false);
         }
 
         private void bdr_filter_MouseDown(object sender, MouseButtonEventArgs e)

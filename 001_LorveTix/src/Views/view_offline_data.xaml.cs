@@ -131,11 +131,11 @@ namespace LorveTix.Views
         {
             print_sections = new List<PrintBlock>();
 
-            print_sections.Add(new PrintBlock() { Text = "SOLVEREX Settlement Details", Type = 1 });
+            print_sections.Add(new PrintBlock() { Text = "SOLVEREX Settlement Details", Type = PrintBlock.TYPE_HEADER });
 
             print_sections.Add(new PrintBlock()
             {
-                Type = 4,
+                Type = PrintBlock.TYPE_TABLE,
                 CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Left },
                 CellWeights = new System.Windows.FontWeight[] { System.Windows.FontWeights.Bold, System.Windows.FontWeights.Normal, System.Windows.FontWeights.Bold, System.Windows.FontWeights.Normal },
                 CellSizes = new double[] { 8, 15, 10, 63 },
@@ -157,13 +157,13 @@ namespace LorveTix.Views
                 FontSize = 11
             });
 
-            print_sections.Add(new PrintBlock() { Type = 3 });
+            print_sections.Add(new PrintBlock() { Type = PrintBlock.TYPE_DIVIDER });
 
-            print_sections.Add(new PrintBlock() { Text = "Financial Summary", Type = 2 });
+            print_sections.Add(new PrintBlock() { Text = "Financial Summary", Type = PrintBlock.TYPE_SUBHEADER });
 
             print_sections.Add(new PrintBlock()
             {
-                Type = 4,
+                Type = PrintBlock.TYPE_TABLE,
                 CellWeights = new System.Windows.FontWeight[] { System.Windows.FontWeights.Normal, System.Windows.FontWeights.Normal, System.Windows.FontWeights.Normal },
                 CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Left },
                 CellSizes = new double[] { 15, 10, 75 },
@@ -188,14 +188,14 @@ namespace LorveTix.Views
             print_sections.Add(new PrintBlock()
             {
                 Text = "Bonus Plays",
-                Type = 0,
+                Type = PrintBlock.TYPE_TEXT,
                 IsBold = true,
                 FontSize = 11,
             });
 
             print_sections.Add(new PrintBlock()
             {
-                Type = 4,
+                Type = PrintBlock.TYPE_TABLE,
                 CellWeights = new System.Windows.FontWeight[] { System.Windows.FontWeights.Normal, System.Windows.FontWeights.Normal, System.Windows.FontWeights.Normal },
                 CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Left },
                 CellSizes = new double[] { 15, 10, 75 },
@@ -216,14 +216,14 @@ namespace LorveTix.Views
             print_sections.Add(new PrintBlock()
             {
                 Text = "Charges",
-                Type = 0,
+                Type = PrintBlock.TYPE_TEXT,
                 IsBold = true,
                 FontSize = 11,
             });
 
             print_sections.Add(new PrintBlock()
             {
-                Type = 4,
+                Type = PrintBlock.TYPE_TABLE,
                 CellWeights = new System.Windows.FontWeight[] { System.Windows.FontWeights.Normal, System.Windows.FontWeights.Normal, System.Windows.FontWeights.Normal },
                 CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Left },
                 CellSizes = new double[] { 15, 10, 75 },
@@ -272,7 +272,7 @@ namespace LorveTix.Views
             print_sections.Add(new PrintBlock()
             {
                 Text = "Settlement",
-                Type = 0,
+                Type = PrintBlock.TYPE_TEXT,
                 IsBold = true,
                 FontSize = 11,
             });
@@ -280,7 +280,7 @@ namespace LorveTix.Views
 
             print_sections.Add(new PrintBlock()
             {
-                Type = 4,
+                Type = PrintBlock.TYPE_TABLE,
                 CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Left },
                 CellSizes = new double[] { 15, 10, 75 },
                 Cells = new List<string[]>()
@@ -297,7 +297,7 @@ namespace LorveTix.Views
             {
                 Text = "Transactions",
                 NewPage = true,
-                Type = 2,
+                Type = PrintBlock.TYPE_SUBHEADER,
                 IsBold = true
             });
 
@@ -305,7 +305,7 @@ namespace LorveTix.Views
             {
                 PrintBlock gridTransactions = new PrintBlock
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Center, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Center, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Center, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Left },
                     CellSizes = new double[] { 10, 7, 5, 5, 5, 5, 5, 5, 5, 5, 5, 5, 5, 15, 5, 5, 3 },
                     Cells = new List<string[]>()
@@ -350,7 +350,7 @@ namespace LorveTix.Views
                     print_sections.Add(new PrintBlock()
                     {
                         Text = "There is no transaction data",
-                        Type = 0,
+                        Type = PrintBlock.TYPE_TEXT,
                         IsBold = true,
                         FontSize = 11
                     });
@@ -361,7 +361,7 @@ namespace LorveTix.Views
             {
                 Text = "Active SLU Devices",
                 NewPage = true,
-                Type = 2,
+                Type = PrintBlock.TYPE_SUBHEADER,
                 IsBold = true
             });
 
@@ -369,7 +369,7 @@ namespace LorveTix.Views
             {
                 PrintBlock gridSlus = new PrintBlock()
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right },
                     CellSizes = new double[] { 30, 10, 10, 10, 40 },
                     Cells = new List<string[]>()
@@ -403,7 +403,7 @@ namespace LorveTix.Views
                     print_sections.Add(new PrintBlock()
                     {
                         Text = "There is no SLU data",
-                        Type = 0,
+                        Type = PrintBlock.TYPE_TEXT,
                         IsBold = true,
                         FontSize = 11,
                     });
@@ -414,7 +414,7 @@ namespace LorveTix.Views
             {
                 Text = "Metering",
                 NewPage = true,
-                Type = 2,
+                Type = PrintBlock.TYPE_SUBHEADER,
                 IsBold = true
             });
 
@@ -422,7 +422,7 @@ namespace LorveTix.Views
             {
                 PrintBlock gridMeters = new PrintBlock
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new System.Windows.TextAlignment[] { System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Left, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right, System.Windows.TextAlignment.Right },
                     CellSizes = new double[] { 20, 20, 10, 10, 10, 10, 10, 10 },
                     Cells = new List<string[]>()
@@ -459,7 +459,7 @@ namespace LorveTix.Views
                     print_sections.Add(new PrintBlock()
                     {
                         Text = "There is no meter data",
-                        Type = 0,
+                        Type = PrintBlock.TYPE_TEXT,
                         IsBold = true,
                         FontSize = 11
                     });

@@ -345,18 +345,18 @@ namespace LorveTix.Views
                         decimal da = Convert.ToDecimal(_deposits.Sum(i => i.amount)) / 100;
                         decimal wi = Convert.ToDecimal(_withdrawals.Sum(i => i.amount)) / 100;
                         decimal awin = Convert.ToDecimal(_deposits.Sum(i => i.awardAmount)) / 100;
-                        decimal awinout = Convert.ToDecimal(_withdrawals.Sum(i => i.awardAmount)) / 100;
-                        decimal tot = dashboard_data.Deposits.Sum() + dashboard_data.AwardIn.Sum() + dashboard_data.Withdrawal.Sum() + dashboard_data.AwardOut.Sum() + (da - wi) + (awin - awinout);
+                        decimal awout = Convert.ToDecimal(_withdrawals.Sum(i => i.awardAmount)) / 100;
+                        decimal tot = dashboard_data.Deposits.Sum() + dashboard_data.AwardIn.Sum() + dashboard_data.Withdrawal.Sum() + dashboard_data.AwardOut.Sum() + (da - wi) + (awin - awout);
 
                         dashboard_data.Deposits.Add(da);
                         dashboard_data.Withdrawal.Add((Decimal.Zero - wi));
                         dashboard_data.AwardIn.Add(awin);
-                        dashboard_data.AwardOut.Add((Decimal.Zero - awinout));
-                        dashboard_data.NET.Add(Convert.ToDecimal(AppTools.CleanCurrency((da - wi) + (awin - awinout))));
+                        dashboard_data.AwardOut.Add((Decimal.Zero - awout));
+                        dashboard_data.NET.Add(AppTools.CleanCurrency((da - wi) + (awin - awout)));
                         dashboard_data.Labels.Add(String.Format("{0:dd/MM/yyyy}", chart_start_date));
                         dashboard_data.TotalNET.Add(tot);
                         dashboard_data.AvgDeposit.Add((deposit_count > 0) ? AppTools.CleanCurrency((da + awin) / deposit_count) : 0);
-                        dashboard_data.AvgWithdrawal.Add((withdrawal_count > 0) ? AppTools.CleanCurrency((wi + awinout) / withdrawal_count) : 0);
+                        dashboard_data.AvgWithdrawal.Add((withdrawal_count > 0) ? AppTools.CleanCurrency((wi + awout) / withdrawal_count) : 0);
 
                         _from = _from + 86400000;
                         _to = _to + 86400000;
@@ -726,11 +726,11 @@ namespace LorveTix.Views
                         with_count = _with.Count();
                         if (dep_count > 0)
                         {
-                            dep_avg = Convert.ToDecimal((deposit + deposit_bonus) / dep_count);
+                            dep_avg = (deposit + deposit_bonus) / dep_count;
                         }
                         if (with_count > 0)
                         {
-                            with_avg = Decimal.Zero - Convert.ToDecimal((withdrawal + withdrawal_bonus) / with_count);
+                            with_avg = Decimal.Zero - (withdrawal + withdrawal_bonus) / with_count;
                         }
 
                         //Calculate total net
@@ -748,7 +748,7 @@ namespace LorveTix.Views
                         while (first_trans.Date == last_trans.Date && first_trans.Hour <= last_trans.Hour)
                         {
                             DateTime start_time = new DateTime(first_trans.Year, first_trans.Month, first_trans.Day, first_trans.Hour, 0, 0);
-                            DateTime end_time = Convert.ToDateTime(start_time.AddHours(1));
+                            DateTime end_time = start_time.AddHours(1);
 
                             //Filter the collection to the times selected
                             var _hours = hourly_data.Where(a => a.timeStamp >= ConvertToTimestamp(start_time) && a.timeStamp < ConvertToTimestamp(end_time));
@@ -773,7 +773,7 @@ namespace LorveTix.Views
 
 
                             //Move forward an hour
-                            first_trans = Convert.ToDateTime(first_trans.AddHours(1));
+                            first_trans = first_trans.AddHours(1);
                         }
                     }
                 }
@@ -800,11 +800,11 @@ namespace LorveTix.Views
 
                         if (dep_count > 0)
                         {
-                            dep_avg = Convert.ToDecimal((deposit + deposit_bonus) / dep_count);
+                            dep_avg = (deposit + deposit_bonus) / dep_count;
                         }
                         if (with_count > 0)
                         {
-                            with_avg = Decimal.Zero - Convert.ToDecimal((withdrawal + withdrawal_bonus) / with_count);
+                            with_avg = Decimal.Zero - (withdrawal + withdrawal_bonus) / with_count;
                         }
 
                         //Calculate total net
@@ -825,7 +825,7 @@ namespace LorveTix.Views
                         while (hour <= all_last_trans.Hour)
                         {
                             DateTime start_time = new DateTime(first_trans.Year, first_trans.Month, first_trans.Day, first_trans.Hour, 0, 0);
-                            DateTime end_time = Convert.ToDateTime(start_time.AddHours(1));
+                            DateTime end_time = start_time.AddHours(1);
 
                             //Filter the collection to the times selected
                             var _hours = _data_list.Where(a => a.timeStamp >= ConvertToTimestamp(start_time) && a.timeStamp < ConvertToTimestamp(end_time));
@@ -846,7 +846,7 @@ namespace LorveTix.Views
                             _labels.Add(String.Format("{0:HH:mm}", start_time));
 
                             //Move forward an hour
-                            first_trans = Convert.ToDateTime(first_trans.AddHours(1));
+                            first_trans = first_trans.AddHours(1);
 
                             hour++;
                         }
@@ -891,19 +891,19 @@ namespace LorveTix.Views
 
                         //Find it in the machine list, if not then add it, wise versa
                         Boolean found = false;
-                        foreach (var e in machine_data)
+                        foreach (var existing in machine_data)
                         {
-                            if (m == e.MachineSerial)
+                            if (m == existing.MachineSerial)
                             {
-                                e.MachineSerial = _newRow.MachineSerial;
-                                e.MachineName = _newRow.MachineName;
-                                e.FirstTransaction = _newRow.FirstTransaction;
-                                e.LastTransaction = _newRow.LastTransaction;
-                                e.SiteID = _newRow.SiteID;
-                                e.SiteName = _newRow.SiteName;
-                                e.SiteTown = _newRow.SiteTown;
-                                e.SitePostcode = _newRow.SitePostcode;
-                                e.NET = _newRow.NET;
+                                existing.MachineSerial = _newRow.MachineSerial;
+                                existing.MachineName = _newRow.MachineName;
+                                existing.FirstTransaction = _newRow.FirstTransaction;
+                                existing.LastTransaction = _newRow.LastTransaction;
+                                existing.SiteID = _newRow.SiteID;
+                                existing.SiteName = _newRow.SiteName;
+                                existing.SiteTown = _newRow.SiteTown;
+                                existing.SitePostcode = _newRow.SitePostcode;
+                                existing.NET = _newRow.NET;
                                 found = true;
                                 break;
                             }
@@ -1065,7 +1065,7 @@ namespace LorveTix.Views
                 if (machine_data != null && machine_data.Count > 0)
                 {
                     machines = machine_data.Count();
-                    avg_net = Convert.ToDecimal(machine_data.Sum(i => i.NET) / machines);
+                    avg_net = machine_data.Sum(i => i.NET) / machines;
                 }
 
 
@@ -1103,10 +1103,7 @@ namespace LorveTix.Views
         private DateTime ConvertTimestampToDate(long _millis)
         {
             DateTime source_time = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            DateTime converted_time;
-
-            converted_time = source_time.AddMilliseconds(_millis);
-            return converted_time;
+            return source_time.AddMilliseconds(_millis);
         }
 
         #region Machine List View
@@ -1290,10 +1287,10 @@ namespace LorveTix.Views
 
                 //Create the print blocks
                 List<PrintBlock> _list = new List<PrintBlock>();
-                _list.Add(new PrintBlock() { Text = "SOLVEREX Performance Data", Type = 1 });
+                _list.Add(new PrintBlock() { Text = "SOLVEREX Performance Data", Type = PrintBlock.TYPE_HEADER });
                 _list.Add(new PrintBlock()
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new TextAlignment[] { TextAlignment.Right, TextAlignment.Left, TextAlignment.Right, TextAlignment.Left, TextAlignment.Right, TextAlignment.Left },
                     CellWeights = new FontWeight[] { FontWeights.Bold, FontWeights.Normal, FontWeights.Bold, FontWeights.Normal, FontWeights.Bold, FontWeights.Normal },
                     CellSizes = new double[] { 20, 10, 20, 10, 20, 20 },
@@ -1310,13 +1307,13 @@ namespace LorveTix.Views
 
 
                 //Blank Space
-                _list.Add(new PrintBlock() { Type = 3 });
+                _list.Add(new PrintBlock() { Type = PrintBlock.TYPE_DIVIDER });
 
-                _list.Add(new PrintBlock() { Type = 2, Text = "Transaction Data" });
+                _list.Add(new PrintBlock() { Type = PrintBlock.TYPE_SUBHEADER, Text = "Transaction Data" });
 
                 PrintBlock _dt_block = new PrintBlock()
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new TextAlignment[] { TextAlignment.Left, TextAlignment.Left, TextAlignment.Left, TextAlignment.Left, TextAlignment.Right, TextAlignment.Right },
                     CellSizes = new double[] { 20, 20, 20, 20, 10, 10 },
                     Cells = new List<String[]>()
@@ -1339,7 +1336,7 @@ namespace LorveTix.Views
                 else
                 {
                     _list.Add(_dt_block);
-                    _list.Add(new PrintBlock() { Text = "There is no transaction data", Type = 0, IsBold = true, FontSize = 11 });
+                    _list.Add(new PrintBlock() { Text = "There is no transaction data", Type = PrintBlock.TYPE_TEXT, IsBold = true, FontSize = 11 });
                 }
 
                 //Build the doc

@@ -29,27 +29,27 @@ namespace LorveTix.Views
 
             public double deposits
             {
-                get { return Convert.ToDouble((data.totalAwpDepositAmount + data.totalAwpAwardDepositAmount)) / 100.00; }
+                get { return (data.totalAwpDepositAmount + data.totalAwpAwardDepositAmount) / 100.00; }
                 set { }
             }
             public double withdrawals
             {
-                get { return Convert.ToDouble((data.totalAwpWithdrawalAmount + data.totalAwpAwardWithdrawalAmount)) / 100.00; }
+                get { return (data.totalAwpWithdrawalAmount + data.totalAwpAwardWithdrawalAmount) / 100.00; }
                 set { }
             }
             public double fees
             {
-                get { return Convert.ToDouble(data.totalFeesAmount) / 100.00; }
+                get { return data.totalFeesAmount / 100.00; }
                 set { }
             }
             public double vat
             {
-                get { return Convert.ToDouble(data.totalVatAmount) / 100.00; }
+                get { return data.totalVatAmount / 100.00; }
                 set { }
             }
             public double settlement
             {
-                get { return Convert.ToDouble(data.netSettlementAmount) / 100.00; }
+                get { return data.netSettlementAmount / 100.00; }
                 set { }
             }
         }
@@ -165,37 +165,37 @@ namespace LorveTix.Views
         {
             print_sections = new List<PrintBlock>();
 
-            print_sections.Add(new PrintBlock() { Text = "SOLVEREX Settlement Details", Type = 1 });
+            print_sections.Add(new PrintBlock() { Text = "SOLVEREX Settlement Details", Type = PrintBlock.TYPE_HEADER });
 
-            print_sections.Add(new PrintBlock() { Type = 4, CellAlignment = new[] { TextAlignment.Right, TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellWeights = new[] { FontWeights.Bold, FontWeights.Normal, FontWeights.Bold, FontWeights.Normal }, CellSizes = new[] { 8.00, 15.00, 10.00, 63.00 }, Cells = new List<string[]>()
+            print_sections.Add(new PrintBlock() { Type = PrintBlock.TYPE_TABLE, CellAlignment = new[] { TextAlignment.Right, TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellWeights = new[] { FontWeights.Bold, FontWeights.Normal, FontWeights.Bold, FontWeights.Normal }, CellSizes = new[] { 8.00, 15.00, 10.00, 63.00 }, Cells = new List<string[]>()
                 {
                     new string[] {"Operator: ", res.parameters.@operator, "Processed: ", res.parameters.processed==null?"":String.Format("{0:dd/MM/yyyy}", res.parameters.processed)},
                     new string[] {"SOLVEREX Ref: ", res.parameters.settlementToken, "Period start: ", res.parameters.periodStart==null?"":String.Format("{0:dd/MM/yyyy}", res.parameters.periodStart)},
                     new string[] {"", "", "Period end: ", res.parameters.periodEnd==null?"":String.Format("{0:dd/MM/yyyy}", res.parameters.periodEnd)}
                 }, FontSize=11});
 
-            print_sections.Add(new PrintBlock() { Type = 3 });
-            print_sections.Add(new PrintBlock() { Text = "Financial Summary", Type = 2 });
+            print_sections.Add(new PrintBlock() { Type = PrintBlock.TYPE_DIVIDER });
+            print_sections.Add(new PrintBlock() { Text = "Financial Summary", Type = PrintBlock.TYPE_SUBHEADER });
 
-            print_sections.Add(new PrintBlock() { Type = 4, CellWeights = new[] { FontWeights.Normal, FontWeights.Normal, FontWeights.Normal }, CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
+            print_sections.Add(new PrintBlock() { Type = PrintBlock.TYPE_TABLE, CellWeights = new[] { FontWeights.Normal, FontWeights.Normal, FontWeights.Normal }, CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
                 {
-                    new string[] { "Total machine deposits", string.Format("{0:0.00}", ((double)(res.totals.totalAwpDepositAmount + res.totals.totalAwpAwardDepositAmount) / 100.00)), ""},
-                    new string[] { "Total machine withdrawals", string.Format("{0:0.00}", ((double)(res.totals.totalAwpWithdrawalAmount + res.totals.totalAwpAwardWithdrawalAmount) / 100.00)),  ""},
-                    new string[] { "Gross settlement amount", string.Format("{0:0.00}", ((double)(res.totals.grossSettlementAmount) / 100.00)), ""},
+                    new string[] { "Total machine deposits", string.Format("{0:0.00}", ((res.totals.totalAwpDepositAmount + res.totals.totalAwpAwardDepositAmount) / 100.00)), ""},
+                    new string[] { "Total machine withdrawals", string.Format("{0:0.00}", ((res.totals.totalAwpWithdrawalAmount + res.totals.totalAwpAwardWithdrawalAmount) / 100.00)),  ""},
+                    new string[] { "Gross settlement amount", string.Format("{0:0.00}", ((res.totals.grossSettlementAmount) / 100.00)), ""},
                 }, FontSize=11});
 
-            print_sections.Add(new PrintBlock() { Text = "Bonus Plays", Type = 0, IsBold = true, FontSize = 11 });
+            print_sections.Add(new PrintBlock() { Text = "Bonus Plays", Type = PrintBlock.TYPE_TEXT, IsBold = true, FontSize = 11 });
 
-            print_sections.Add(new PrintBlock() { Type = 4, CellWeights = new[] { FontWeights.Normal, FontWeights.Normal, FontWeights.Normal }, CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
+            print_sections.Add(new PrintBlock() { Type = PrintBlock.TYPE_TABLE, CellWeights = new[] { FontWeights.Normal, FontWeights.Normal, FontWeights.Normal }, CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
                 {
-                    new string[] { "SOLVEREX funded bonus paid in", string.Format("{0:0.00}", ((double)(res.totals.totalAwpAwardDepositAmount)  / 100.00)), ""},
-                    new string[] { "SOLVEREX funded bonus collected", string.Format("{0:0.00}", ((double)(res.totals.totalAwpAwardWithdrawalAmount)/ 100.00)),  ""},
+                    new string[] { "SOLVEREX funded bonus paid in", string.Format("{0:0.00}", ((res.totals.totalAwpAwardDepositAmount) / 100.00)), ""},
+                    new string[] { "SOLVEREX funded bonus collected", string.Format("{0:0.00}", ((res.totals.totalAwpAwardWithdrawalAmount) / 100.00)),  ""},
                 }, FontSize=11
             });
 
-            print_sections.Add(new PrintBlock() { Text = "Charges", Type = 0, IsBold = true, FontSize = 11 });
+            print_sections.Add(new PrintBlock() { Text = "Charges", Type = PrintBlock.TYPE_TEXT, IsBold = true, FontSize = 11 });
 
-            print_sections.Add(new PrintBlock() { Type = 4, CellWeights = new[] { FontWeights.Normal, FontWeights.Normal, FontWeights.Normal }, CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
+            print_sections.Add(new PrintBlock() { Type = PrintBlock.TYPE_TABLE, CellWeights = new[] { FontWeights.Normal, FontWeights.Normal, FontWeights.Normal }, CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
                 {
                     new string[] { "Deposit transaction charges", string.Format("{0:0.00}", (res.totals.totalAwpDepositFeeAmount  / 100.00)), ""},
                     new string[] { "Withdrawal transaction charges", string.Format("{0:0.00}", (res.totals.totalAwpWithdrawalFeeAmount / 100.00)), ""},
@@ -208,20 +208,20 @@ namespace LorveTix.Views
                     new string[] { "Bonus money recharges",string.Format("{0:0.00}", (res.totals.totalAwpAwardReclaimAmount / 100.00)), ""},
                 }, FontSize=11});
 
-            print_sections.Add(new PrintBlock() { Text = "Settlement", Type = 0, IsBold = true, FontSize = 11 });
+            print_sections.Add(new PrintBlock() { Text = "Settlement", Type = PrintBlock.TYPE_TEXT, IsBold = true, FontSize = 11 });
 
-            print_sections.Add(new PrintBlock() { Type = 4 ,CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
+            print_sections.Add(new PrintBlock() { Type = PrintBlock.TYPE_TABLE ,CellAlignment = new[] { TextAlignment.Left, TextAlignment.Right, TextAlignment.Left }, CellSizes = new[] { 20.00, 10.00, 65.00 }, Cells = new List<string[]>()
                 {
                     new string[] { "Net settlement",  string.Format("{0:0.00}", (res.totals.netSettlementAmount / 100.00)), ""}
                 }, FontSize=11});
 
-            print_sections.Add(new PrintBlock() { Text = "Transactions", Type = 2, IsBold = true, NewPage = true });
+            print_sections.Add(new PrintBlock() { Text = "Transactions", Type = PrintBlock.TYPE_SUBHEADER, IsBold = true, NewPage = true });
 
             if (res.transactions != null)
             {
                 PrintBlock prt = new PrintBlock()
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new[] { TextAlignment.Left, TextAlignment.Left, TextAlignment.Right, TextAlignment.Right, TextAlignment.Right, TextAlignment.Center, TextAlignment.Right, TextAlignment.Center, TextAlignment.Right, TextAlignment.Center, TextAlignment.Left, TextAlignment.Left, TextAlignment.Left, TextAlignment.Left,  TextAlignment.Right, TextAlignment.Right, TextAlignment.Left },
                     CellSizes = new[] { 10.00, 7.00, 5.00, 5.00, 5.00, 5.00, 5.00, 5.00, 5.00, 5.00, 5.00, 5.00, 5.00, 15.00, 5.00, 5.00, 3.00, },
                     Cells = new List<string[]>() {
@@ -275,17 +275,17 @@ namespace LorveTix.Views
                 else
                 {
                     print_sections.Add(prt);
-                    print_sections.Add(new PrintBlock() { Text = "There is no transaction data", Type = 0, IsBold=true, FontSize = 11 });
+                    print_sections.Add(new PrintBlock() { Text = "There is no transaction data", Type = PrintBlock.TYPE_TEXT, IsBold=true, FontSize = 11 });
                 }
             }
 
-            print_sections.Add(new PrintBlock() { Text = "Active SLU Devices", Type = 2, IsBold = true, NewPage = true });
+            print_sections.Add(new PrintBlock() { Text = "Active SLU Devices", Type = PrintBlock.TYPE_SUBHEADER, IsBold = true, NewPage = true });
 
             if (res.slus != null)
             {
                 PrintBlock prt = new PrintBlock()
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new[] { TextAlignment.Left, TextAlignment.Left, TextAlignment.Left, TextAlignment.Left, TextAlignment.Right },
                     CellSizes = new[] { 30.00, 10.00, 10.00, 10.00, 40.00 },
                     Cells = new List<string[]>() { new[] { "SLU Serial", "Daily Charge", "First Used", "Total Charge", "" } },
@@ -306,17 +306,17 @@ namespace LorveTix.Views
                 else
                 {
                     print_sections.Add(prt);
-                    print_sections.Add(new PrintBlock() { Text = "There is no SLU data", Type = 0, IsBold = true, FontSize = 11 });
+                    print_sections.Add(new PrintBlock() { Text = "There is no SLU data", Type = PrintBlock.TYPE_TEXT, IsBold = true, FontSize = 11 });
                 }
             }
 
-            print_sections.Add(new PrintBlock() { Text = "Metering", Type = 2, IsBold = true, NewPage = true });
+            print_sections.Add(new PrintBlock() { Text = "Metering", Type = PrintBlock.TYPE_SUBHEADER, IsBold = true, NewPage = true });
 
             if (res.meters != null)
             {
                 PrintBlock prt = new PrintBlock()
                 {
-                    Type = 4,
+                    Type = PrintBlock.TYPE_TABLE,
                     CellAlignment = new[] { TextAlignment.Left, TextAlignment.Left, TextAlignment.Right, TextAlignment.Right, TextAlignment.Right, TextAlignment.Right, TextAlignment.Right, TextAlignment.Right },
                     CellSizes = new[] { 20.00, 20.00, 10.00, 10.00, 10.00, 10.00, 10.00, 10.00 },
                     Cells = new List<string[]>() { new[] { "Operator ref", "Serial no", "e-Cash In", "e-Cash Out", "Bonus In", "Bonus Out", "App Credit", "App Payment" } },
@@ -342,15 +342,14 @@ namespace LorveTix.Views
                 else
                 {
                     print_sections.Add(prt);
-                    print_sections.Add(new PrintBlock() { Text = "There is no meter data", Type = 0, IsBold = true, FontSize = 11 });
+                    print_sections.Add(new PrintBlock() { Text = "There is no meter data", Type = PrintBlock.TYPE_TEXT, IsBold = true, FontSize = 11 });
                 }
             }
         }
         private void solverex_worker_DoWork(object sender, DoWorkEventArgs e)
         {
             if (function == 0) {
-                SOLVEREX_SettlementResponse m = AppController.SOLVEREX_Controller.GetSettlements(DateTime.Now.AddMonths(AppController.store.Free_Trial ? -1 : -6), DateTime.Now);
-                e.Result = m;
+                e.Result = AppController.SOLVEREX_Controller.GetSettlements(DateTime.Now.AddMonths(AppController.store.Free_Trial ? -1 : -6), DateTime.Now);
             }
             else
             {
@@ -376,9 +375,9 @@ namespace LorveTix.Views
                 if (AppController.debug_mode) AppController.debug_data.Add(new DebugData() { Date = DateTime.Now, Message = m.statusCode.ToString() + " - " + m.statusMessage });
 
                 data_list.Clear();
-                foreach (SOLVEREX_SettlementData gg in m.payload)
+                foreach (SOLVEREX_SettlementData settlement in m.payload)
                 {
-                    data_list.Add(new Cradle() { data = gg });
+                    data_list.Add(new Cradle() { data = settlement });
                 }
 
                 dg_slus.SetSource(data_list);
