@@ -13,10 +13,10 @@ namespace LorveTix.Views
             InitializeComponent();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btn_save_Click(object sender, RoutedEventArgs e)
         {
             AppController.store.API_Key = tbx_key.Text;
-            AppController.store.API_Name = tbx_pass.Text;
+            AppController.store.API_Name = tbx_name.Text;
         }
     }
 }

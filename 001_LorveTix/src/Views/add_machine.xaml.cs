@@ -197,9 +197,9 @@ namespace LorveTix.Views
         {
             if (cbx_model.SelectedItem != null)
             {
-                SOLVEREX_AWPType c = (SOLVEREX_AWPType)cbx_model.SelectedItem;
+                SOLVEREX_AWPType type = (SOLVEREX_AWPType)cbx_model.SelectedItem;
 
-                if (c.className == "MultiplayPulseMachineType")
+                if (type.className == "MultiplayPulseMachineType")
                 {
                     sp_pop.IsEnabled = true;
                     sp_pop.ToolTip = "Enter price of play values";

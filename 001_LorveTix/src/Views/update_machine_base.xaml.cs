@@ -39,7 +39,7 @@ namespace LorveTix.Views
             this.Close();
         }
 
-        private void btn_save_new_Click(object sender, RoutedEventArgs e)
+        private void btn_save_Click(object sender, RoutedEventArgs e)
         {
             if (cbx_model.SelectedItem != null && tbx_serial.Text.Length > 0)
             {

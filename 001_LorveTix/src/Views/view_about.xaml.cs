@@ -116,7 +116,7 @@ namespace LorveTix.Views {
         /// MouseDown does not filter by button, so any mouse button on the footer border opens the
         /// page.
         /// </summary>
-        private void Border_MouseDown(object sender, MouseButtonEventArgs e) {
+        private void bdr_oneos_MouseDown(object sender, MouseButtonEventArgs e) {
             System.Diagnostics.Process.Start("https://northgate-soft.example/oneos.php");
         }
 

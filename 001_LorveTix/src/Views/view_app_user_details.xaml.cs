@@ -147,10 +147,10 @@ namespace LorveTix.Views
 
         private void main_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            int _error = (int)e.Result;
+            int result = (int)e.Result;
             HideLoadingSplash();
 
-            if (_error == 1)
+            if (result == 1)
             {
                 if (AppController.debug_mode) AppController.debug_data.Add(new AppClasses.DebugData() { Date = DateTime.Now, Message = "Function: " + function.ToString() });
                 switch (function)

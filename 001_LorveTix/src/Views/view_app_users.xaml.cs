@@ -63,8 +63,7 @@ namespace LorveTix.Views
         {
             if (function == 0)
             {
-                GARREVEL.SOLVEREX_EngineerResponse _results = AppController.SOLVEREX_Controller.GetAppUsers();
-                e.Result = _results;
+                e.Result = AppController.SOLVEREX_Controller.GetAppUsers();
             }
 
             else if (function == 1)

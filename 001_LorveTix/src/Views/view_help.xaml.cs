@@ -25,7 +25,7 @@ namespace LorveTix.Views
 
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btn_close_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }

@@ -1,6 +1,6 @@
 /*
  * Home page that fills three areas: a news list fetched in the background, a random tip, and a
- * banner shown only in the free trial. On Loaded it shows a placeholder and starts bk1. The
+ * banner shown only in the free trial. On Loaded it shows a placeholder and starts feed_worker. The
  * worker's DoWork stores the parsed feed in the shared feed field, and the completed handler, on
  * the UI thread, renders up to four entries with links. The tip is picked by ShowTip and picked
  * again each time the tip box is clicked. If the NewVersion setting is false, a view_new dialog
@@ -30,7 +30,7 @@ namespace LorveTix.Views
         /// <summary>
         /// Fetches the feed off the UI thread so the page stays responsive while the request waits.
         /// </summary>
-        private BackgroundWorker bk1;
+        private BackgroundWorker feed_worker;
         /// <summary>
         /// Written by the worker and read in the completed handler. It persists across loads, so a
         /// failed reload leaves the last good feed in place, and it is null only when no load has
@@ -62,22 +62,22 @@ namespace LorveTix.Views
         {
             InitializeComponent();
 
-            bk1 = new BackgroundWorker();
-            bk1.DoWork += Bk1_DoWork;
-            bk1.RunWorkerCompleted += Bk1_RunWorkerCompleted;
+            feed_worker = new BackgroundWorker();
+            feed_worker.DoWork += feed_worker_DoWork;
+            feed_worker.RunWorkerCompleted += feed_worker_RunWorkerCompleted;
         }
         
         private void OPage_Loaded(object sender, RoutedEventArgs e)
         {
             // RunWorkerAsync on a busy worker throws InvalidOperationException, so a reload during
             // a fetch keeps that fetch's placeholder and lets it finish.
-            if (!bk1.IsBusy)
+            if (!feed_worker.IsBusy)
             {
                 tbx_feed.Inlines.Clear();
                 tbx_feed.Inlines.Add(new Run { Text = "News\r\n", FontWeight = FontWeights.Bold, FontSize = 18 });
                 tbx_feed.Inlines.Add(new Run { Text = "Loading the latest news, please wait..\r\n\r\n", FontSize = 14 });
 
-                bk1.RunWorkerAsync();
+                feed_worker.RunWorkerAsync();
             }
 
             // The banner is only ever made visible here, never collapsed again.
@@ -99,7 +99,7 @@ namespace LorveTix.Views
             }
         }
 
-        private void Bk1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void feed_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Rebuilds the list from scratch, which also removes the loading placeholder.
             tbx_feed.Inlines.Clear();
@@ -169,7 +169,7 @@ namespace LorveTix.Views
             }
         }
 
-        private void Bk1_DoWork(object sender, DoWorkEventArgs e)
+        private void feed_worker_DoWork(object sender, DoWorkEventArgs e)
         {
             LoadFeed();
         }
@@ -207,12 +207,12 @@ namespace LorveTix.Views
         /// <summary>
         /// Clicking the tip box replaces the tip with another random pick.
         /// </summary>
-        private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
+        private void bdr_tip_MouseDown(object sender, MouseButtonEventArgs e)
         {
             ShowTip();
         }
 
-        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        private void bdr_upgrade_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // The trial banner's link opens the Upgrade page.
             AppController.main.lv_menu.SelectedItem = AppController.main.upgrade_menu;

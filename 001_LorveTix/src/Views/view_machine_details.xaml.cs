@@ -32,7 +32,7 @@ namespace LorveTix.Views
         public bool loaded;
 
         private string mac;
-        private string ret;
+        private string retailer;
         private string site;
 
         public view_machine_details(SOLVEREX_AWPMachine machine, view_machines page)
@@ -189,9 +189,9 @@ namespace LorveTix.Views
                 else if (!main_worker.IsBusy)
                 {
                     if (cbx_retailer.SelectedItem != null)
-                        ret = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
+                        retailer = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
                     else
-                        ret = "";
+                        retailer = "";
 
                     ShowLoadingSplash("Loading...");
                     running = function;
@@ -221,7 +221,7 @@ namespace LorveTix.Views
                     case 0:
                         _response = AppController.SOLVEREX_Controller.CreateMachine(current_machine.manufacturersAwpSerialNumber,
                                                                             current_machine.machineTypeToken,
-                                                                            new_ref, notes, ret, site, mac, "");
+                                                                            new_ref, notes, retailer, site, mac, "");
                         break;
                     case 1:
                         _response = AppController.SOLVEREX_Controller.RemoveSLU(current_machine.tpSluSerialNumber,
@@ -239,7 +239,7 @@ namespace LorveTix.Views
                         _response = AppController.SOLVEREX_Controller.CreateMachine(current_machine.manufacturersAwpSerialNumber,
                                                                             current_machine.machineTypeToken,
                                                                             current_machine.operatorMachineReference,
-                                                                            notes, ret, site, mac, "");
+                                                                            notes, retailer, site, mac, "");
                         break;
                     case 4:
                         _response = AppController.SOLVEREX_Controller.EnableGBG(current_machine.manufacturersAwpSerialNumber,
@@ -379,9 +379,9 @@ namespace LorveTix.Views
                     new_ref = tbx_ref.Text;
                     notes = tbx_notes.Text;
                     if (cbx_retailer.SelectedItem != null)
-                        ret = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
+                        retailer = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
                     else
-                        ret = "";
+                        retailer = "";
                     ActivateSOLVEREX();
                 }
                 else ShowMessage(message_overlay.REQUIRED, "The reference cannot be blank.");
@@ -393,7 +393,7 @@ namespace LorveTix.Views
         {
             if(cbx_retailer.SelectedItem == null)
             {
-                ShowMessage("Required", "Please select an appropriate retailer");
+                ShowMessage(message_overlay.REQUIRED, "Please select an appropriate retailer");
             }
             else
             {
@@ -405,7 +405,7 @@ namespace LorveTix.Views
 
         private void btn_disable_gbg_Click(object sender, RoutedEventArgs e)
         {
-            if (!ShowQuestion("Confirm", "Are you sure you wish to disable this GBG activation"))
+            if (!ShowQuestion(question_overlay.CONFIRM, "Are you sure you wish to disable this GBG activation"))
             {
                 return;
             }
@@ -413,7 +413,7 @@ namespace LorveTix.Views
             ActivateSOLVEREX();
         }
 
-        private void btn_remove_Click_1(object sender, RoutedEventArgs e)
+        private void btn_remove_machine_Click(object sender, RoutedEventArgs e)
         {
             if (ShowQuestion(question_overlay.CONFIRM, "Are you sure you wish to remove this machine, this cannot be undone?"))
             {

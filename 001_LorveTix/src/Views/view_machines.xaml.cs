@@ -111,8 +111,7 @@ namespace LorveTix.Views
         {
             if (function == 0)
             {
-                GARREVEL.SOLVEREX_AWPMachinesResponse r = AppController.SOLVEREX_Controller.GetMachinesList();
-                e.Result = r;
+                e.Result = AppController.SOLVEREX_Controller.GetMachinesList();
             }
             else if (function == 1)
             {

@@ -85,7 +85,7 @@ namespace LorveTix.Views
         /// Token of the selected retailer, or an empty string when none is selected.
         /// </summary>
         string
-            ret;
+            retailer;
         string
             site;
         SOLVEREX_SLUResponse
@@ -305,9 +305,9 @@ namespace LorveTix.Views
                         // The retailer token is recomputed here too, so every request, not only
                         // operation 0, carries the current combo selection.
                         if (cbx_retailer.SelectedItem != null)
-                            ret = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
+                            retailer = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
                         else
-                            ret = "";
+                            retailer = "";
 
                         ShowLoadingSplash("Loading...");
                         running = function;
@@ -342,7 +342,7 @@ namespace LorveTix.Views
                         _response = AppController.SOLVEREX_Controller.CreateMachine(
                             current_machine.manufacturersAwpSerialNumber,
                             current_machine.machineTypeToken, new_ref,
-                            notes, ret, site, mac, pop, cpop, sys_link);
+                            notes, retailer, site, mac, pop, cpop, sys_link);
                         break;
                     case 1:
                         _response = AppController.SOLVEREX_Controller.RemoveSLU(
@@ -362,7 +362,7 @@ namespace LorveTix.Views
                             current_machine.manufacturersAwpSerialNumber,
                             current_machine.machineTypeToken,
                             current_machine.operatorMachineReference,
-                            notes, ret, site, mac, sys_link);
+                            notes, retailer, site, mac, sys_link);
                         break;
                     case 4:
                         _response = AppController.SOLVEREX_Controller.EnableGBG(
@@ -548,9 +548,9 @@ namespace LorveTix.Views
 
                 mac = tbx_mac.Text;
                 if (cbx_retailer.SelectedItem != null)
-                    ret = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
+                    retailer = ((SOLVEREX_Retailer)cbx_retailer.SelectedItem).retailerToken;
                 else
-                    ret = "";
+                    retailer = "";
                 site = tbx_site.Text;
                 ActivateSOLVEREX();
             }
@@ -562,7 +562,7 @@ namespace LorveTix.Views
         {
             if (cbx_retailer.SelectedItem == null)
             {
-                ShowMessage("Required", "Please select an appropriate retailer");
+                ShowMessage(Components.message_overlay.REQUIRED, "Please select an appropriate retailer");
             }
             else
             {
@@ -578,7 +578,7 @@ namespace LorveTix.Views
         /// </summary>
         private void btn_disable_gbg_Click(object sender, RoutedEventArgs e)
         {
-            if (!ShowQuestion("Confirm", "Are you sure you wish to disable this GBG activation"))
+            if (!ShowQuestion(Components.question_overlay.CONFIRM, "Are you sure you wish to disable this GBG activation"))
                 return;
             else
             {
@@ -590,7 +590,7 @@ namespace LorveTix.Views
         /// <summary>
         /// Asks for confirmation because operation 10 removes the machine record on the service.
         /// </summary>
-        private void btn_remove_Click_1(object sender, RoutedEventArgs e)
+        private void btn_remove_machine_Click(object sender, RoutedEventArgs e)
         {
             if (ShowQuestion(Components.question_overlay.CONFIRM, "Are you sure you wish to remove this machine, this cannot be undone?"))
             {

@@ -44,13 +44,12 @@ namespace LorveTix.Views
 
         private void Download_worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            bool result = AppClasses.SoftwareUpdater.DownloadVersion();
-            e.Result = result;
+            e.Result = AppClasses.SoftwareUpdater.DownloadVersion();
         }
 
         private void OPage_Loaded(object sender, RoutedEventArgs e)
         {
-            cb_theme.IsChecked = (Properties.Settings.Default.DarkMode == 1) ? true : false;
+            cb_theme.IsChecked = Properties.Settings.Default.DarkMode == 1;
             cb_debug.IsChecked = AppController.debug_mode;
             tbx_user.Text = AppController.store.API_Name;
             tbx_pass.Password = AppController.store.API_Key;
@@ -70,7 +69,7 @@ namespace LorveTix.Views
             }
         }
 
-        private void CheckBox_Checked(object sender, RoutedEventArgs e)
+        private void cb_theme_Checked(object sender, RoutedEventArgs e)
         {
             if (loaded)
             {
@@ -78,7 +77,7 @@ namespace LorveTix.Views
             }
         }
 
-        private void CheckBox_Checked_1(object sender, RoutedEventArgs e)
+        private void cb_debug_Checked(object sender, RoutedEventArgs e)
         {
             if (loaded)
             {
@@ -160,24 +159,24 @@ namespace LorveTix.Views
             AppController.store.API_URL = tbx_url.Text;
 
 
-            SOLVEREXController cont;
+            SOLVEREXController controller;
             if ((bool)cb_advanced.IsChecked)
             {
-                cont = new SOLVEREXController(tbx_user.Text, tbx_pass.Password, tbx_pool.Text, tbx_client.Text, tbx_url.Text);
+                controller = new SOLVEREXController(tbx_user.Text, tbx_pass.Password, tbx_pool.Text, tbx_client.Text, tbx_url.Text);
             }
             else
             {
-                cont = new SOLVEREXController(tbx_user.Text, tbx_pass.Password);
+                controller = new SOLVEREXController(tbx_user.Text, tbx_pass.Password);
             }
             AppController.ShowLoadingSplash("Contacting SOLVEREX...");
-            _auth = await cont.Validate();
+            _auth = await controller.Validate();
 
             AppController.HideLoadingSplash();
 
             if (_auth)
             {
                 AppController.ShowMessage(message_overlay.SUCCESS, "");
-                AppController.SOLVEREX_Controller = cont;
+                AppController.SOLVEREX_Controller = controller;
                 AppController.store.API_Name = tbx_user.Text;
                 AppController.store.API_Key = tbx_pass.Password;
                 AppController.store.API_Configured = true;
@@ -222,7 +221,7 @@ namespace LorveTix.Views
             }
         }
 
-        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        private void bdr_remove_account_MouseDown(object sender, MouseButtonEventArgs e)
         {
 
         }
@@ -235,10 +234,10 @@ namespace LorveTix.Views
                 lv_accounts.ItemsSource = AppController.store.Accounts;
             }
 
-            IEnumerable<Account> c = AppController.store.Accounts.Where(a => a.API_Name == tbx_user.Text);
-            if (c.Any())
+            IEnumerable<Account> existing = AppController.store.Accounts.Where(a => a.API_Name == tbx_user.Text);
+            if (existing.Any())
             {
-                Account account = c.First();
+                Account account = existing.First();
                 account.API_Name = tbx_user.Text;
                 account.API_Key = tbx_pass.Password;
                 account.API_URL = tbx_url.Text;
@@ -292,13 +291,13 @@ namespace LorveTix.Views
             }
         }
 
-        private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void bdr_remove_account_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (lv_accounts.SelectedItems.Count > 0)
             {
                 Account selected_account = (Account)lv_accounts.SelectedItems[0];
 
-                if (ShowQuestion("Confirm", "Are you sure you wish to remove the account: " + selected_account.API_Name))
+                if (ShowQuestion(question_overlay.CONFIRM, "Are you sure you wish to remove the account: " + selected_account.API_Name))
                 {
                     AppController.store.Accounts.Remove(selected_account);
                     lv_accounts.Items.Refresh();

@@ -76,7 +76,7 @@ namespace LorveTix.Views
             }
         }
 
-        private void CheckBox_Checked(object sender, RoutedEventArgs e)
+        private void cb_theme_Checked(object sender, RoutedEventArgs e)
         {
             if (loaded)
             {
@@ -172,7 +172,7 @@ namespace LorveTix.Views
             main_tab.SelectedIndex = 0;
         }
 
-        private void Label_MouseDown(object sender, MouseButtonEventArgs e)
+        private void lbl_terms_MouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Diagnostics.Process.Start("https://vendor-site.example/documents/solverex-terms.php");
         }

@@ -141,10 +141,10 @@ namespace LorveTix.Views
 
         private void main_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            int response = (int)e.Result;
+            int result = (int)e.Result;
             AppController.HideLoadingSplash();
 
-            if (response == 1)
+            if (result == 1)
             {
                 switch (function)
                 {

@@ -62,8 +62,7 @@ namespace LorveTix.Views
         {
             if (function == 0)
             {
-                GARREVEL.SOLVEREX_SLUResponse res = AppController.SOLVEREX_Controller.GetSLUList();
-                e.Result = res;
+                e.Result = AppController.SOLVEREX_Controller.GetSLUList();
             } else if (function == 1)
             {
 
