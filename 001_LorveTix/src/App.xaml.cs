@@ -471,7 +471,7 @@ namespace LorveTix {
 
         }
 
-        private void Border_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void bdr_title_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
                
             try

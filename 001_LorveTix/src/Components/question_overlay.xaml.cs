@@ -73,7 +73,7 @@ namespace LorveTix.Components
             return Show();
         }
 
-        #region textbox input
+        #region button input
 
 
         private void btn_no_Click(object sender, RoutedEventArgs e)

@@ -40,12 +40,12 @@ namespace LorveTix.Views
 
         private void OPage_Loaded(object sender, RoutedEventArgs e)
         {
-            this.dg_slus.StaticColumns = this.StaticColumns;
-            this.dg_slus.SetDatagridConfiguration(new string[] { "1,1,1,1,1" });
-            dg_slus.ShowCount = true;
-            this.dg_slus.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
+            this.dg_app_users.StaticColumns = this.StaticColumns;
+            this.dg_app_users.SetDatagridConfiguration(new string[] { "1,1,1,1,1" });
+            dg_app_users.ShowCount = true;
+            this.dg_app_users.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
             this.RunSearch();
-            this.dg_slus.ToggleFilters(AppController.ShowFilters);
+            this.dg_app_users.ToggleFilters(AppController.ShowFilters);
         }
 
         private void bdr_refresh_MouseDown(object sender, MouseButtonEventArgs e)
@@ -75,11 +75,11 @@ namespace LorveTix.Views
         private void solverex_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             AppController.HideLoadingSplash();
-            this.dg_slus.BuildDataGrid();
+            this.dg_app_users.BuildDataGrid();
             if (function == 0)
             {
                 GARREVEL.SOLVEREX_EngineerResponse _results = (GARREVEL.SOLVEREX_EngineerResponse)e.Result;
-                this.dg_slus.SetSource(_results.payload);
+                this.dg_app_users.SetSource(_results.payload);
                 if (AppController.debug_mode)
                 {
                     AppController.debug_data.Add(new AppClasses.DebugData()
@@ -140,9 +140,9 @@ namespace LorveTix.Views
 
         private void MainDataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (this.dg_slus.DataGrid.SelectedItem != null)
+            if (this.dg_app_users.DataGrid.SelectedItem != null)
             {
-                GARREVEL.SOLVEREX_Engineer _account = (GARREVEL.SOLVEREX_Engineer)this.dg_slus.DataGrid.SelectedItem;
+                GARREVEL.SOLVEREX_Engineer _account = (GARREVEL.SOLVEREX_Engineer)this.dg_app_users.DataGrid.SelectedItem;
                 AppController.ShowDialog(new view_app_user_details(this, _account));
             }
         }
@@ -172,17 +172,17 @@ namespace LorveTix.Views
 
         private void bdr_export_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.dg_slus.Export("App Users", null);
+            this.dg_app_users.Export("App Users", null);
         }
 
         private void bdr_print_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.dg_slus.Print("App Users", null, false);
+            this.dg_app_users.Print("App Users", null, false);
         }
 
         private void bdr_filter_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.dg_slus.ToggleFilters(!AppController.ShowFilters);
+            this.dg_app_users.ToggleFilters(!AppController.ShowFilters);
         }
     }
 }

@@ -102,12 +102,12 @@ namespace LorveTix.Views
 
         private void OPage_Loaded(object sender, RoutedEventArgs e)
         {
-            dg_slus.StaticColumns = StaticColumns;
+            dg_machines.StaticColumns = StaticColumns;
 
             //when using static columns, we need to build the config column
-            dg_slus.SetDatagridConfiguration(new string[] { "1,1,1,1,1,1,1,1,1" }); //NO CONFIG
-            dg_slus.ShowCount = true;
-            dg_slus.ShowTotals = true;
+            dg_machines.SetDatagridConfiguration(new string[] { "1,1,1,1,1,1,1,1,1" }); //NO CONFIG
+            dg_machines.ShowCount = true;
+            dg_machines.ShowTotals = true;
 
             dtp_from.CalendarStartDate = DateTime.Now.AddMonths(-6);
             dtp_from.Selected_Date = DateTime.Now.AddDays(-7);
@@ -145,7 +145,7 @@ namespace LorveTix.Views
                 RunSearch();
             }
 
-            dg_slus.ToggleFilters(AppController.ShowFilters);
+            dg_machines.ToggleFilters(AppController.ShowFilters);
         }
 
         private void Initialise()
@@ -308,11 +308,11 @@ namespace LorveTix.Views
             int _result = (int)e.Result;
             AppController.HideLoadingSplash();
 
-            dg_slus.BuildDataGrid();
+            dg_machines.BuildDataGrid();
 
             if (_result == 1)
             {
-                dg_slus.SetSource(machine_data);
+                dg_machines.SetSource(machine_data);
             }
             else if (_result == 2)
             {
@@ -336,7 +336,7 @@ namespace LorveTix.Views
         {
             bdr_select.ContextMenu.IsOpen = true;
         }
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        private void mi_range_Click(object sender, RoutedEventArgs e)
         {
             int _tag = Convert.ToInt32(((MenuItem)sender).Tag);
             dtp_to.Selected_Date = DateTime.Now;
@@ -409,17 +409,17 @@ namespace LorveTix.Views
 
         private void bdr_export_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            dg_slus.Export("Machine Income", null);
+            dg_machines.Export("Machine Income", null);
         }
 
         private void bdr_print_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            dg_slus.Print("Machine Income", null, false);
+            dg_machines.Print("Machine Income", null, false);
         }
 
         private void bdr_filter_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.ToggleFilters(!AppController.ShowFilters);
+            dg_machines.ToggleFilters(!AppController.ShowFilters);
         }
 
         #endregion

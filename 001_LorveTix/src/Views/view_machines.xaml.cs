@@ -52,17 +52,17 @@ namespace LorveTix.Views
         {
             // The column definitions are given to the grid before it is configured and before the
             // first search builds it.
-            dg_slus.StaticColumns = StaticColumns;
+            dg_machines.StaticColumns = StaticColumns;
 
-            dg_slus.SetDatagridConfiguration(new[] { "0,1,1,1,1,1,1,1,1,1" } );
-            dg_slus.ShowCount = true;
-            dg_slus.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
+            dg_machines.SetDatagridConfiguration(new[] { "0,1,1,1,1,1,1,1,1,1" } );
+            dg_machines.ShowCount = true;
+            dg_machines.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
 
             // RunSearch returns before results arrive, so the filter toggle below applies to the
             // grid before it is filled.
             RunSearch();
 
-            dg_slus.ToggleFilters(AppController.ShowFilters);
+            dg_machines.ToggleFilters(AppController.ShowFilters);
         }
         private void bdr_refresh_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -124,14 +124,14 @@ namespace LorveTix.Views
             AppController.HideLoadingSplash();
 
             // The grid is rebuilt before a new source is set.
-            dg_slus.BuildDataGrid();
+            dg_machines.BuildDataGrid();
 
             if (function == 0)
             {
                 GARREVEL.SOLVEREX_AWPMachinesResponse results = (GARREVEL.SOLVEREX_AWPMachinesResponse)e.Result;
                 // The response's payload becomes the grid's rows, and the double-click handler
                 // later casts those rows to SOLVEREX_AWPMachine.
-                dg_slus.SetSource(results.payload);
+                dg_machines.SetSource(results.payload);
 
                 // In debug mode, each response's status code and message are logged with a
                 // timestamp.
@@ -167,9 +167,9 @@ namespace LorveTix.Views
         private void MainDataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // A double-click with no row selected does nothing.
-            if (dg_slus.DataGrid.SelectedItem != null)
+            if (dg_machines.DataGrid.SelectedItem != null)
             {
-                GARREVEL.SOLVEREX_AWPMachine machine = (GARREVEL.SOLVEREX_AWPMachine)dg_slus.DataGrid.SelectedItem;
+                GARREVEL.SOLVEREX_AWPMachine machine = (GARREVEL.SOLVEREX_AWPMachine)dg_machines.DataGrid.SelectedItem;
                 AppController.ShowDialog(new view_NEW_machine_details(machine, this));
             }
         }
@@ -219,19 +219,19 @@ namespace LorveTix.Views
         private void bdr_export_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Export and print both use "Machines" as the title.
-            dg_slus.Export("Machines", null);
+            dg_machines.Export("Machines", null);
         }
 
         private void bdr_print_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Print("Machines", null, false);
+            dg_machines.Print("Machines", null, false);
         }
 
         private void bdr_filter_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Passes the opposite of AppController.ShowFilters, and the flag itself is not changed
             // here.
-            dg_slus.ToggleFilters(!AppController.ShowFilters);
+            dg_machines.ToggleFilters(!AppController.ShowFilters);
         }
     }
 }

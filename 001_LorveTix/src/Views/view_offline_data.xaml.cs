@@ -33,7 +33,7 @@ namespace LorveTix.Views
         private void File_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             AppController.HideLoadingSplash();
-            dg_slus.SetSource(files);
+            dg_files.SetSource(files);
         }
 
         private void File_worker_DoWork(object sender, DoWorkEventArgs e)
@@ -60,13 +60,13 @@ namespace LorveTix.Views
 
         private void OPage_Loaded(object sender, RoutedEventArgs e)
         {
-            dg_slus.StaticColumns = StaticColumns;
-            dg_slus.SetDatagridConfiguration(new string[] { "1,1,1" });
-            dg_slus.ShowCount = true;
-            dg_slus.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
-            dg_slus.BuildDataGrid();
+            dg_files.StaticColumns = StaticColumns;
+            dg_files.SetDatagridConfiguration(new string[] { "1,1,1" });
+            dg_files.ShowCount = true;
+            dg_files.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
+            dg_files.BuildDataGrid();
             RunSearch();
-            dg_slus.ToggleFilters(AppController.ShowFilters);
+            dg_files.ToggleFilters(AppController.ShowFilters);
         }
 
         private void bdr_help_MouseDown(object sender, MouseButtonEventArgs e)
@@ -85,12 +85,12 @@ namespace LorveTix.Views
 
         private void bdr_export_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Export("offline Data", null);
+            dg_files.Export("offline Data", null);
         }
 
         private void bdr_print_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Print("offline Data", null, false);
+            dg_files.Print("offline Data", null, false);
         }
 
         private void bdr_refresh_MouseDown(object sender, MouseButtonEventArgs e)
@@ -108,9 +108,9 @@ namespace LorveTix.Views
         }
         private void MainDataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (dg_slus.DataGrid.SelectedItem != null)
+            if (dg_files.DataGrid.SelectedItem != null)
             {
-                OFL_DataStore res = (OFL_DataStore)dg_slus.DataGrid.SelectedItem;
+                OFL_DataStore res = (OFL_DataStore)dg_files.DataGrid.SelectedItem;
 
                 switch (res.Type)
                 {
@@ -471,9 +471,9 @@ namespace LorveTix.Views
 
         private void bdr_delete_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (dg_slus.DataGrid.SelectedItem != null)
+            if (dg_files.DataGrid.SelectedItem != null)
             {
-                OFL_DataStore res = (OFL_DataStore)dg_slus.DataGrid.SelectedItem;
+                OFL_DataStore res = (OFL_DataStore)dg_files.DataGrid.SelectedItem;
                 if (AppController.ShowQuestion(question_overlay.CONFIRM, "Are you sure you wish to delete the selected file from offline storage?"))
                 {
                     try
@@ -547,7 +547,7 @@ namespace LorveTix.Views
 
         private void bdr_filter_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.ToggleFilters(!AppController.ShowFilters);
+            dg_files.ToggleFilters(!AppController.ShowFilters);
         }
     }
 }

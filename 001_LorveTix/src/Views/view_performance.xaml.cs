@@ -150,7 +150,7 @@ namespace LorveTix.Views
             }
         }
 
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        private void mi_range_Click(object sender, RoutedEventArgs e)
         {
             Int32 i = Convert.ToInt32(((MenuItem)sender).Tag);
             dtp_to.Selected_Date = DateTime.Now;

@@ -142,12 +142,12 @@ namespace LorveTix.Views
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            dg_slus.StaticColumns = StaticColumns;
-            dg_slus.SetDatagridConfiguration(new string[] { "1,1,1,1,1,1,1" });
-            dg_slus.ShowCount = true;
-            dg_slus.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
+            dg_settlements.StaticColumns = StaticColumns;
+            dg_settlements.SetDatagridConfiguration(new string[] { "1,1,1,1,1,1,1" });
+            dg_settlements.ShowCount = true;
+            dg_settlements.DataGrid.MouseDoubleClick += MainDataGrid_MouseDoubleClick;
             RunSearch();     
-            dg_slus.ToggleFilters(AppController.ShowFilters);
+            dg_settlements.ToggleFilters(AppController.ShowFilters);
         }
 
         private void bdr_refresh_MouseDown(object sender, MouseButtonEventArgs e)
@@ -366,7 +366,7 @@ namespace LorveTix.Views
         private void solverex_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             AppController.HideLoadingSplash();
-            dg_slus.BuildDataGrid();
+            dg_settlements.BuildDataGrid();
 
             if (function == 0)
             {
@@ -380,7 +380,7 @@ namespace LorveTix.Views
                     data_list.Add(new Cradle() { data = settlement });
                 }
 
-                dg_slus.SetSource(data_list);
+                dg_settlements.SetSource(data_list);
             }
             else
             {
@@ -436,9 +436,9 @@ namespace LorveTix.Views
         }
         private void MainDataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (dg_slus.DataGrid.SelectedItem != null)
+            if (dg_settlements.DataGrid.SelectedItem != null)
             {
-                Cradle cd = ((Cradle)(dg_slus.DataGrid.SelectedItem));
+                Cradle cd = ((Cradle)(dg_settlements.DataGrid.SelectedItem));
                 current_data = cd.data;
 
                 if (cd.data.downloaded_data != null)
@@ -471,12 +471,12 @@ namespace LorveTix.Views
 
         private void bdr_export_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Export("Settlements", null);
+            dg_settlements.Export("Settlements", null);
         }
 
         private void bdr_print_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.Print("Settlements", null, false);
+            dg_settlements.Print("Settlements", null, false);
         }
 
         private void bdr_download_MouseDown(object sender, MouseButtonEventArgs e)
@@ -487,9 +487,9 @@ namespace LorveTix.Views
             }
             else
             {
-                if (dg_slus.DataGrid.SelectedItem != null)
+                if (dg_settlements.DataGrid.SelectedItem != null)
                 {
-                    Cradle cd = ((Cradle)(dg_slus.DataGrid.SelectedItem));
+                    Cradle cd = ((Cradle)(dg_settlements.DataGrid.SelectedItem));
                     current_data = cd.data;
 
                     if (cd.data.downloaded_data != null)
@@ -515,7 +515,7 @@ namespace LorveTix.Views
 
         private void bdr_filter_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            dg_slus.ToggleFilters(!AppController.ShowFilters);
+            dg_settlements.ToggleFilters(!AppController.ShowFilters);
         }
     }
 }
